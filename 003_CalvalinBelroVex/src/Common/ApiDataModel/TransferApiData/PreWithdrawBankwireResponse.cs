@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Calvalin.BelroVex.Common.ApiDataModel.TransferApiData
+{
+    public class PreWithdrawBankwireResponse : ApiResponse
+    {
+        public decimal Fee { get; set; }
+        public List<Exchanger> Exchangers { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Calvalin.BelroVex.Common.Enums
+{
+    /// <summary>
+    /// Who wrote a ticket or message.
+    /// </summary>
+    public enum Sender
+    {
+        User,
+
+        NonUser
+    }
+}

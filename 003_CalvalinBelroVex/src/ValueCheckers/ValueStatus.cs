@@ -1,0 +1,11 @@
+namespace Calvalin.BelroVex.ValueCheckers
+{
+    /// <summary>
+    /// Result of a value check.
+    /// </summary>
+    public enum ValueStatus
+    {
+        Correct,
+        Incorrect
+    }
+}

@@ -1,0 +1,77 @@
+using System.Linq;
+using System.Reflection;
+using System;
+
+namespace Calvalin.Logging
+{
+	public class LogItem
+	{
+		#region Properties
+		public string Tag { get; set; }
+		public string Text { get; set; }
+		public LogLevel Level { get; set; }
+		public string AppName { get; set; }
+		public string AppVersion  { get; set; }
+		public string SourceId  { get; set; }
+		public string DeviceModel  { get; set; }
+		public string OSName  { get; set; }
+		public string OSVersion  { get; set; }
+		public string SourceTypeName
+		{
+			get
+			{
+				// Returns an empty string rather than null when no type is set, so ToJson never
+				// prints "null".
+				return SourceType != null? SourceType.Name : string.Empty;
+			}
+		}
+		public string MethodName
+		{
+			get
+			{
+				return MethodInfo != null? MethodInfo.Name : string.Empty;
+			}
+		}
+		public MethodBase MethodInfo { get; set; }
+		public Type SourceType { get; set;}
+		public int ThreadId { get; set; }
+		#endregion
+
+		#region Constructor
+		/// <summary>
+		/// Copies the app and device details once, so later changes to the settings do not affect
+		/// an item that already exists.
+		/// </summary>
+		public LogItem(LogSettings settings)
+		{
+			SourceId = settings.DeviceId;
+			DeviceModel = settings.DeviceModel;
+			AppName = settings.AppName;
+			AppVersion = settings.AppVersion;
+			OSName = settings.OSName;
+			OSVersion = settings.OSVersion;
+		}
+		#endregion
+
+		#region Methods
+		public string ToJson()
+		{
+			// Values are inserted as-is with no escaping, so a quote in Text, such as in a stack
+			// trace, changes the output's structure.
+			string format = "{{Tag:\"{0}\", Text:\"{1}\", Level:\"{2}\", AppName:\"{3}\", AppVersion:\"{4}\", SourceId:\"{5}\", DeviceModel:\"{6}\", OSName:\"{7}\", OSVersion:\"{8}\", SourceTypeName:\"{9}\", MethodName:\"{10}\"}}";
+			string json = string.Format(format, Tag, Text, Level, AppName, AppVersion, SourceId, DeviceModel, OSName, OSVersion, SourceTypeName, MethodName);
+			return json;
+		}
+
+		public override string ToString()
+		{
+			// Unlike ToJson, this dereferences MethodInfo and SourceType directly, so both must be
+			// set before calling.
+			var paramInfo = MethodInfo.GetParameters().Select(p => p.Name);
+			var parameters = string.Join(", ", paramInfo.ToArray());
+			string log = string.Format("#{0} [{1}: {2}] {3}({4}) {5}", ThreadId, Tag, SourceType.Name, MethodInfo.Name, parameters, Text);
+			return (log);
+		}
+		#endregion
+	}
+}

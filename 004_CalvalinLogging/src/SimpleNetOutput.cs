@@ -1,0 +1,103 @@
+using System;
+using System.Net;
+
+namespace Calvalin.Logging
+{
+	public class SimpleNetOutput : ILogOutput
+	{
+		#region Private Classes
+		private class EmptyErrorStorage : IErrorStorage
+		{
+			#region IErrorStorage implementation
+			public string Load(string key)
+			{
+				return null;
+			}
+
+			public void Save(string key, string value)
+			{
+			}
+			#endregion
+		}
+		#endregion
+
+		#region Constants
+		private const string LastErrorKeyFormat = "Calvalin.Logging.SimpleNetOutput.LastError.[{0}]";
+		#endregion
+		#region Private Fields
+		private WebClient _webClient;
+		private Uri _serverUri;
+		private IErrorStorage _storage;
+		private string _lastErrorKey;
+		#endregion
+
+		#region Constructor
+		public SimpleNetOutput(IErrorStorage storage = null, string serverUrl = "http://errors.example/Error/Add-Json")
+		{
+			// The key depends on the URL's hash, so each server keeps a separate pending error.
+			_lastErrorKey = string.Format(LastErrorKeyFormat,
+				serverUrl.GetHashCode());
+
+			_serverUri = new Uri(serverUrl);
+			_storage = storage ?? new EmptyErrorStorage();
+			// Resends an error that was stored but not sent in an earlier run; this runs during
+			// construction.
+			UploadLastErrorIfExists();
+		}
+		#endregion
+
+		#region Properties
+		private WebClient WebClient { get { return _webClient ?? (_webClient = CreateWebClient()); } }
+		#endregion
+
+		#region Public Methods
+		public void Write(LogItem logItem)
+		{
+			if (logItem.Level.Equals(LogLevel.Fatal))
+			{
+				string errorRecord = logItem.ToJson();
+				// Saved before the upload, so a crash in the middle of sending still leaves the
+				// record for the next start.
+				_storage.Save(_lastErrorKey, errorRecord);
+				try
+				{
+					WebClient.UploadString(_serverUri, errorRecord);
+				}
+				catch (WebException)
+				{
+					// The record stays stored so it can be resent at the next start.
+					return;
+				}
+				// Storing null marks the pending error as delivered.
+				_storage.Save(_lastErrorKey, null);
+			}
+		}
+		#endregion
+
+		#region Private Methods
+		private void UploadLastErrorIfExists()
+		{
+			var lastData = _storage.Load(_lastErrorKey);
+			if (!string.IsNullOrEmpty(lastData) && !WebClient.IsBusy)
+			{
+				WebClient.UploadStringAsync(_serverUri, lastData);
+			}
+		}
+
+		private void UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+		{
+			// Clears the record only after the async upload succeeds; on failure it stays for the
+			// next attempt.
+			if (!e.Cancelled && e.Error == null)
+				_storage.Save(_lastErrorKey, null);
+		}
+
+		private WebClient CreateWebClient()
+		{
+			var client = new WebClient();
+			client.UploadStringCompleted += UploadStringCompleted;
+			return client;
+		}
+		#endregion
+	}
+}
