@@ -11,7 +11,6 @@ using Java.Lang.Reflect;
 using BelroVex.Common.Android;
 using BelroVex.UI.Activities;
 using BelroVex.UI.Common;
-using BelroVex.UI.Exceptions;
 using BelroVex.UI.Helpers.Extensions;
 using Calvalin.Logging;
 using Calvalin.BelroVex.Common;
@@ -169,6 +168,7 @@ namespace BelroVex.UI
             tinyIoCContainer.Register(secureStorage);
 
             apiService.UserDataUpdated += SaveUserInfo;
+            apiService.UserDataCleared += HandleSidExpired;
 
             // The file name, the key "SharedPreferencesSerializeId" and the Clear in SaveUserInfo
             // and ClearLoginData must all match, or the saved session is not found or not wiped.

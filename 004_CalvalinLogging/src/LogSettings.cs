@@ -93,7 +93,7 @@ namespace Calvalin.Logging
 			DeviceModel = string.Format("{0} {1}", Build.Brand, Build.Model);
 			LogLevel = Calvalin.Logging.LogLevel.All;
 			LogOutput = new MultipleLogOutput(new ILogOutput[] {
-					new SimpleNetOutput(new ErrorStorage(), "http://errors.example/Error/Add-Json"), 
+					new SimpleNetOutput(new ErrorStorage(), Environment.GetEnvironmentVariable("BELROVEX_ERRORS_URL") ?? "http://errors.example/Error/Add-Json"), 
 					new NativeLogOutput()
 				});
 		}

@@ -48,7 +48,7 @@ namespace BelroVex.UI.Activities
 			var dialogManager = new DialogManager (this);
 			ApiService apiService = Container.Resolve<ApiService> ();
 			dialogManager.ShowIndeterminateProgress (Strings.FetchingPartnersList);
-			apiService.GetCertifiedPartners (this.CheckResponseCurried (dialogManager, ReceivePartners));
+			apiService.GetCertifiedPartners (this.CheckResponseCurried<PartnerList> (dialogManager, ReceivePartners));
 			Title = Strings.CertifiedPartners;
 		}
 
@@ -254,7 +254,7 @@ namespace BelroVex.UI.Activities
 		void CloseTicket()
 		{
 			DialogManager.ShowIndeterminateProgress(Strings.Closingticket);
-			ApiService.CloseTicket (_content.TicketId, this.CheckResponseCurried (DialogManager, OnCloseTicketCallback));
+			ApiService.CloseTicket (_content.TicketId, this.CheckResponseCurried<ApiResponse> (DialogManager, OnCloseTicketCallback));
 		}
 
 		void OnCloseTicketCallback(ApiResponse response)

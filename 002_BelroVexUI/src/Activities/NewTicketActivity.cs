@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using BelroVex.Common.Resources;
-using BelroVex.UI.Activities.Delegates;
 using BelroVex.UI.Dialogs;
 using BelroVex.UI.Helpers.Extensions;
 using Calvalin.BelroVex.Common.ApiDataModel;

@@ -135,7 +135,7 @@ namespace BelroVex.UI.Activities
 		{
 			// The code field is cleared whatever the response, so a rejected code is not left in
 			// place for a retry.
-			PMApplication.Post(() => ((EditText)dialog.FindViewById(Resource.Id.inputField)).Text = "");
+			PMApplication.Post(() => ((EditText)dialog.FindViewById(Resource.Id.codecardnumber)).Text = "");
 			this.CheckResponse(DialogManager, response, successResponse => ShowFinalMessage());
 		}
 

@@ -9,6 +9,7 @@ using Calvalin.Logging;
 using Object = Java.Lang.Object;
 using BelroVex.Common;
 using Calvalin.BelroVex.Common;
+using BelroVex.UI.Inflations;
 
 namespace BelroVex.UI.Dialogs
 {
@@ -156,6 +157,20 @@ namespace BelroVex.UI.Dialogs
                 IsShowing = false;
                 _dialog = null;
             };
+        }
+
+        /// <summary>
+        /// A list of texts to pick from; SelectListener gets the picked one. It is tracked by
+        /// SelectionDialog.IsShowing, not by this manager.
+        /// </summary>
+        public SelectionDialog<string> ShowSelection(string[] items)
+        {
+            var inflater = LayoutInflater.From(_context);
+            var dialog = new SelectionDialog<string>(_context);
+            dialog.SetAdapter(new SelectionDialogAdapter<string>(_context, items, inflater.CreateDepartmentListView,
+                inflater.FillDepartmentListView, item => dialog.SelectListener(item)));
+            dialog.Show();
+            return dialog;
         }
 
         public void Dismiss()

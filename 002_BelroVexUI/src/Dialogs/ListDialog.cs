@@ -15,11 +15,9 @@ using Calvalin.BelroVex.Common.ApiDataModel.CommonApiData;
 using Calvalin.BelroVex.Common.ApiDataModel.UserApiData;
 using Object = Java.Lang.Object;
 using BelroVex.UI.Helpers.Extensions;
-using Calvalin.BelroVex.Common.ValueCheckers;
 using Android.Text;
 using Calvalin.BelroVex.Common.Enums;
 using Calvalin.BelroVex.Common.ApiDataModel.PaymentApiData;
-using Calvalin.BelroVex.Common.ApiDataModel.UserApiData.Responses;
 using Calvalin.BelroVex.Common.ApiDataModel;
 using Android.Support.V7.App;
 

@@ -27,6 +27,8 @@ namespace BelroVex.UI.Dialogs
 
         public Func<T, bool> Filter { get; set; }
 
+        public Action<T> SelectListener { get; set; }
+
         public SelectionDialog(Context context) : base(context)
         {
             // This is set on construction, not on Show, so a dialog that is built but never shown

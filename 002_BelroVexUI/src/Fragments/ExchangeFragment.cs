@@ -126,9 +126,9 @@ namespace BelroVex.UI.Fragments
 
         private void SetDefaultValues()
         {
-            // Side 0 defaults to BelroVex and side 1 to WmUsd; First throws if the user has no
+            // Side 0 defaults to Usd and side 1 to Eur; First throws if the user has no
             // account in either currency.
-            _currencies = new[] {AccountCurrency.BelroVex, AccountCurrency.WmUsd};
+            _currencies = new[] {AccountCurrency.Usd, AccountCurrency.Eur};
             _accounts = _currencies.Select(x => ApiService.User.Accounts.First(a => a.AccountCurrency == x)).ToArray();
         }
 

@@ -10,7 +10,6 @@ using Java.Lang;
 using BelroVex.Common.Resources;
 using BelroVex.UI.Activities;
 using BelroVex.UI.Adapters;
-using BelroVex.UI.Behaviors.ValueCheckers;
 using BelroVex.UI.Dialogs;
 using BelroVex.UI.Fragments.Common;
 using BelroVex.UI.Helpers.Extensions;

@@ -252,7 +252,7 @@ namespace Calvalin.BelroVex.Common
 
 		private Dictionary<string, string> GetCountriesFromBackend()
 		{
-			const string uriString = @"https://wallet.example/acct/m/common_get_countries.asp?lang_id=";
+			var uriString = Requests.ServerUrl.BaseUrl + Requests.ServerUrl.Common + "get_countries.asp?lang_id=";
 			// The culture name uses underscores here, e.g. "en-US" becomes "en_US".
 			var getData = uriString + @Thread.CurrentThread.CurrentCulture.Name.Replace('-', '_');
 			var webRequest = WebRequest.Create(getData);

@@ -24,6 +24,7 @@ namespace TinyIoC
 #endif
 	using System;
 #endif
+	using System.Collections.Generic;
 
 	/// <summary>
 	/// Action to take when an unregistered type is requested
@@ -64,5 +65,35 @@ namespace TinyIoC
 		/// Fail with a ResolutionException
 		/// </summary>
 		Fail,
+	}
+
+	/// <summary>
+	/// Container of registered instances, one per type.
+	/// </summary>
+	public sealed class TinyIoCContainer
+	{
+		private readonly Dictionary<Type, object> _instances = new Dictionary<Type, object>();
+
+		public static TinyIoCContainer Current { get; } = new TinyIoCContainer();
+
+		/// <summary>
+		/// Registers the instance under T, replacing an earlier registration of T.
+		/// </summary>
+		public void Register<T>(T instance) where T : class
+		{
+			lock (_instances)
+				_instances[typeof(T)] = instance;
+		}
+
+		public T Resolve<T>() where T : class
+		{
+			lock (_instances)
+			{
+				object instance;
+				if (_instances.TryGetValue(typeof(T), out instance))
+					return (T)instance;
+			}
+			throw new InvalidOperationException("Unable to resolve type: " + typeof(T).FullName);
+		}
 	}
 }

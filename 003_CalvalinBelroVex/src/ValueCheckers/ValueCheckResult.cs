@@ -12,7 +12,7 @@ namespace Calvalin.BelroVex.ValueCheckers
 
         public ValueCheckResult(string errorMessage)
         {
-            Status = ValueStatus.Incorrect;
+            Status = ValueStatus.Error;
             ErrorMessage = errorMessage;
         }
         

@@ -6,6 +6,8 @@ namespace Calvalin.BelroVex.ValueCheckers
     public enum ValueStatus
     {
         Correct,
-        Incorrect
+        Error,
+        Ok = Correct,
+        Invalid = Error
     }
 }

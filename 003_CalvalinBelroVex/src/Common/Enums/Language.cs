@@ -7,7 +7,7 @@ namespace Calvalin.BelroVex.Common.Enums
     public enum Language
     {
         English,
-        German,
+        Deutsch,
         Greek,
         Chinese,
         Japanese,
@@ -22,12 +22,14 @@ namespace Calvalin.BelroVex.Common.Enums
         Persian,
         Thai,
         Indonesian,
-        Malay,
+        Malaysian,
         Turkish,
         Polish,
         Romanian,
         Hindi,
         Urdu,
-        Vietnamese
+        Vietnamese,
+        Danish,
+        Serbian
     }
 }

@@ -5,8 +5,10 @@ namespace Calvalin.BelroVex.Common.Enums
     /// </summary>
     public enum Sender
     {
-        User,
+        Customer,
 
-        NonUser
+        Support,
+
+        User = Customer
     }
 }

@@ -13,11 +13,13 @@ namespace Calvalin.BelroVex.Common.Enums
         /// <summary>
         /// Открыт
         /// </summary>
-        Open = 1,
+        Opened = 1,
 
         /// <summary>
         /// Закрыт
         /// </summary>
-        Close = 2,
+        Closed = 2,
+
+        Close = Closed,
     }
 }

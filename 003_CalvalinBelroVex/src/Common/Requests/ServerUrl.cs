@@ -8,7 +8,7 @@ namespace Calvalin.BelroVex.Common.Requests
         /// <summary>
         /// Корень для всех серверов
         /// </summary>
-        public const string BaseUrl = "https://wallet.example/acct/m/";
+        public static readonly string BaseUrl = System.Environment.GetEnvironmentVariable("BELROVEX_SERVER_URL") ?? "https://wallet.example/acct/m/";
 
         /// <summary>
         /// Сервер пользователя

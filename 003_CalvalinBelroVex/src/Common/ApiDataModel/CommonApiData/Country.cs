@@ -1,5 +1,3 @@
-using Calvalin.BelroVex.Common.Utils;
-
 namespace Calvalin.BelroVex.Common.ApiDataModel.CommonApiData
 {
     /// <summary>

@@ -1,0 +1,258 @@
+// Stand-in for the Android host (Xamarin.Android's Mono.Android): the Java.Lang, Java.Util and
+// Android.Runtime members the project calls, done on plain .NET objects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+
+namespace Java.Lang
+{
+	public interface ICharSequence : Android.Runtime.IJavaObject, IEnumerable<char>
+	{
+	}
+
+	public class Object : Android.Runtime.IJavaObject
+	{
+		public Object()
+		{
+		}
+
+		public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+		{
+		}
+
+		public IntPtr Handle { get { return IntPtr.Zero; } }
+
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+		}
+
+		public static implicit operator Object(string value)
+		{
+			return value == null ? null : new String(value);
+		}
+	}
+
+	public sealed class String : Object, ICharSequence
+	{
+		private readonly string _value;
+
+		public String(string value)
+		{
+			_value = value;
+		}
+
+		public override string ToString()
+		{
+			return _value;
+		}
+
+		public IEnumerator<char> GetEnumerator()
+		{
+			return _value.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
+	}
+
+	public class Throwable : System.Exception
+	{
+		public Throwable(string message = null) : base(message)
+		{
+		}
+	}
+
+	public class Exception : Throwable
+	{
+		public Exception(string message = null) : base(message)
+		{
+		}
+	}
+
+	public class IndexOutOfBoundsException : Exception
+	{
+		public IndexOutOfBoundsException(string message) : base(message)
+		{
+		}
+	}
+
+	public class IllegalStateException : Exception
+	{
+		public IllegalStateException(string message) : base(message)
+		{
+		}
+	}
+
+	public class NoSuchFieldException : Exception
+	{
+		public NoSuchFieldException(string message) : base(message)
+		{
+		}
+	}
+
+	/// <summary>A Java class, looked at through .NET reflection.</summary>
+	public sealed class Class : Object
+	{
+		private readonly Type _type;
+
+		private Class(Type type)
+		{
+			_type = type;
+		}
+
+		public static Class FromType(Type type)
+		{
+			return new Class(type);
+		}
+
+		public Reflect.Field GetDeclaredField(string name)
+		{
+			var field = _type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+			if (field == null)
+			{
+				throw new NoSuchFieldException(name);
+			}
+			return new Reflect.Field(field);
+		}
+	}
+}
+
+namespace Java.Lang.Reflect
+{
+	public sealed class Field : Java.Lang.Object
+	{
+		private readonly FieldInfo _field;
+
+		internal Field(FieldInfo field)
+		{
+			_field = field;
+		}
+
+		public bool Accessible { get; set; }
+
+		public void SetBoolean(Java.Lang.Object obj, bool value)
+		{
+			_field.SetValue(_field.IsStatic ? null : obj, value);
+		}
+	}
+}
+
+namespace Java.Util
+{
+	public sealed class Locale : Java.Lang.Object
+	{
+		private static Locale _default;
+
+		public Locale(string language)
+		{
+			Language = language.ToLowerInvariant();
+		}
+
+		public string Language { get; private set; }
+
+		/// <summary>Starts as the host's own language.</summary>
+		public static Locale Default
+		{
+			get { return _default ?? (_default = new Locale(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)); }
+			set { _default = value; }
+		}
+
+		public override string ToString()
+		{
+			return Language;
+		}
+	}
+}
+
+namespace Android.Runtime
+{
+	public interface IJavaObject : IDisposable
+	{
+		IntPtr Handle { get; }
+	}
+
+	public enum JniHandleOwnership
+	{
+		DoNotTransfer = 0,
+		TransferLocalRef = 1,
+		TransferGlobalRef = 2
+	}
+
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+	public sealed class RegisterAttribute : Attribute
+	{
+		public RegisterAttribute(string name)
+		{
+			Name = name;
+		}
+
+		public RegisterAttribute(string name, string signature, string connector) : this(name)
+		{
+			Signature = signature;
+			Connector = connector;
+		}
+
+		public string Name { get; private set; }
+		public string Signature { get; set; }
+		public string Connector { get; set; }
+		public bool DoNotGenerateAcw { get; set; }
+	}
+
+	/// <summary>Names the app's generated Resource class; the host maps resources through it.</summary>
+	[AttributeUsage(AttributeTargets.Assembly)]
+	public sealed class ResourceDesignerAttribute : Attribute
+	{
+		public ResourceDesignerAttribute(string fullName)
+		{
+			FullName = fullName;
+		}
+
+		public string FullName { get; private set; }
+		public bool IsApplication { get; set; }
+	}
+
+	/// <summary>Called by the app's generated Resource class; the ids of a lone app need no updating.</summary>
+	public static class ResourceIdManager
+	{
+		public static void UpdateIdValues()
+		{
+		}
+	}
+
+	public class RaiseThrowableEventArgs : EventArgs
+	{
+		public RaiseThrowableEventArgs(System.Exception e)
+		{
+			Exception = e;
+		}
+
+		public System.Exception Exception { get; private set; }
+		public bool Handled { get; set; }
+	}
+
+	public static class AndroidEnvironment
+	{
+		/// <summary>Raised for an exception that escapes code run by the main looper; unhandled, the app dies.</summary>
+		public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+		internal static bool Raise(System.Exception e)
+		{
+			var args = new RaiseThrowableEventArgs(e);
+			var handler = UnhandledExceptionRaiser;
+			if (handler != null)
+			{
+				handler(null, args);
+			}
+			return args.Handled;
+		}
+	}
+}
