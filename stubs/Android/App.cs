@@ -113,7 +113,6 @@ namespace Android.App
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
 		protected internal virtual void OnStart() { }
-		protected internal virtual void OnRestart() { }
 		protected internal virtual void OnResume() { }
 		protected internal virtual void OnPause() { }
 		protected internal virtual void OnStop() { }
@@ -235,12 +234,8 @@ namespace Android.App
 			MoveFragments(1);
 		}
 
-		internal void PerformStart(bool restart)
+		internal void PerformStart()
 		{
-			if (restart)
-			{
-				OnRestart();
-			}
 			OnStart();
 			State = 2;
 			MoveFragments(2);
@@ -333,7 +328,7 @@ namespace Android.App
 				{
 					return;
 				}
-				activity.PerformStart(false);
+				activity.PerformStart();
 				activity.PerformResume();
 				if (previous != null && previous.State == 2)
 				{
@@ -369,7 +364,7 @@ namespace Android.App
 			var top = Top;
 			if (wasTop && top != null && top.State < 2)
 			{
-				top.PerformStart(true);
+				top.PerformStart();
 			}
 			if (activity.RequestCode >= 0 && Stack.Contains(activity.Caller))
 			{
@@ -415,11 +410,6 @@ namespace Android.App
 		public Android.Content.Context Context { get; private set; }
 		public Window Window { get; private set; }
 		internal bool Cancelable { get; private set; }
-
-		public bool IsShowing
-		{
-			get { lock (Showing) { return Showing.Contains(this); } }
-		}
 
 		public event EventHandler DismissEvent;
 

@@ -163,8 +163,7 @@ namespace Android.Content
 
 	public enum FileCreationMode
 	{
-		Private = 0,
-		Append = 32768
+		Private = 0
 	}
 
 	public interface ISharedPreferences : IJavaObject
@@ -293,15 +292,11 @@ namespace Android.Content.PM
 
 	public enum LaunchMode
 	{
-		Multiple = 0,
-		SingleTop = 1,
-		SingleTask = 2,
-		SingleInstance = 3
+		SingleTask = 2
 	}
 
 	public class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName { get; internal set; }
 		public string VersionName { get; internal set; }
 	}
 
@@ -325,7 +320,6 @@ namespace Android.Content.PM
 			}
 			return new PackageInfo
 			{
-				PackageName = packageName,
 				VersionName = (string)Host.Manifest.Attribute(XName.Get("versionName", "http://schemas.android.com/apk/res/android"))
 			};
 		}

@@ -24,11 +24,6 @@ namespace Android.Graphics
 		public static Color Red { get { return new Color(unchecked((int)0xffff0000)); } }
 		public static Color Blue { get { return new Color(unchecked((int)0xff0000ff)); } }
 
-		public int ToArgb()
-		{
-			return _argb;
-		}
-
 		public override string ToString()
 		{
 			return "#" + _argb.ToString("x8");
@@ -37,10 +32,7 @@ namespace Android.Graphics
 
 	public enum TypefaceStyle
 	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldItalic = 3
+		Bold = 1
 	}
 
 	public class Typeface : Java.Lang.Object
@@ -77,11 +69,9 @@ namespace Android.Graphics
 		}
 
 		internal string Format { get; private set; }
-		public bool IsRecycled { get; private set; }
 
 		public void Recycle()
 		{
-			IsRecycled = true;
 		}
 	}
 
@@ -168,16 +158,6 @@ namespace Android.Text
 		{
 			return _text;
 		}
-
-		public System.Collections.Generic.IEnumerator<char> GetEnumerator()
-		{
-			return _text.GetEnumerator();
-		}
-
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
 	}
 
 	/// <summary>The text of the HTML: line breaks kept, other tags dropped, entities decoded.</summary>
@@ -192,18 +172,12 @@ namespace Android.Text
 
 	public class TextChangedEventArgs : EventArgs
 	{
-		public TextChangedEventArgs(System.Collections.Generic.IEnumerable<char> text, int start, int before, int after)
+		public TextChangedEventArgs(System.Collections.Generic.IEnumerable<char> text)
 		{
 			Text = text;
-			Start = start;
-			BeforeCount = before;
-			AfterCount = after;
 		}
 
 		public System.Collections.Generic.IEnumerable<char> Text { get; private set; }
-		public int Start { get; private set; }
-		public int BeforeCount { get; private set; }
-		public int AfterCount { get; private set; }
 	}
 }
 

@@ -18,7 +18,7 @@ namespace Android.App
 {
 	public static class HostShell
 	{
-		public const string Help = "commands: screen | type ID TEXT | click ID | touch ID | item LIST_ID N | scroll LIST_ID | menu ITEM_ID | page N | pick CONTAINER_ID N | back | up | net on|off | scan TEXT | wait MS | quit";
+		public const string Help = "commands (ID/N is the N-th child of ID): screen | type ID TEXT | click ID | touch ID | item LIST_ID N | scroll LIST_ID | menu ITEM_ID | page N | pick CONTAINER_ID N | back | up | net on|off | scan TEXT | wait MS | quit";
 
 		/// <summary>What the camera sees: set by `scan TEXT`, read by the barcode scanner stand-in.</summary>
 		public static string ScanText { get; set; }
@@ -79,15 +79,14 @@ namespace Android.App
 
 		private static string Do(string verb, string rest, string[] args)
 		{
-			int number;
 			var top = ActivityStack.Top;
 			var dialog = Dialog.TopOf(top);
-			var view = verb == "page" || verb == "net" || verb == "scan" || verb == "wait" ? null : Find(args[0]);
+			int number;
+			var hasNumber = int.TryParse(args.Length > 1 ? args[1] : rest, out number);
 			if (dialog != null && (verb == "up" || verb == "menu" || verb == "page"))
 			{
 				return "a dialog is open";
 			}
-			var hasNumber = args.Length > 1 && int.TryParse(args[1], out number);
 			switch (verb)
 			{
 				case "screen":
@@ -116,20 +115,20 @@ namespace Android.App
 					return null;
 				case "page":
 					var pager = Shown(top.Window.Decor).OfType<ViewPager>().FirstOrDefault();
-					if (pager == null || !int.TryParse(rest, out number))
+					if (pager == null || !hasNumber)
 					{
 						return "no pager or no page number";
 					}
 					pager.SetCurrentItem(number, true);
 					return null;
 				case "net":
-					var intent = new Intent(ConnectivityManager.ConnectivityAction).PutExtra(ConnectivityManager.ExtraNoConnectivity, rest == "off");
-					BroadcastReceiver.Send(intent);
+					BroadcastReceiver.Send(new Intent(ConnectivityManager.ConnectivityAction).PutExtra(ConnectivityManager.ExtraNoConnectivity, rest == "off"));
 					return null;
 				case "scan":
 					ScanText = rest.Length > 0 ? rest : null;
 					return null;
 			}
+			var view = Find(args[0]);
 			if (view == null)
 			{
 				return "no view " + args[0] + " on the screen";
@@ -138,14 +137,14 @@ namespace Android.App
 			{
 				return args[0] + " is disabled";
 			}
-			int.TryParse(args.Length > 1 ? args[1] : "", out number);
+			var list = view as ListView;
 			switch (verb)
 			{
 				case "type":
-					var text = view as TextView;
-					if (text == null)
+					var text = view as EditText;
+					if (text == null || !text.Typeable)
 					{
-						return args[0] + " takes no text";
+						return args[0] + " takes no typing";
 					}
 					view.RequestFocus();
 					text.Text = args.Length > 1 ? args[1] : "";
@@ -157,20 +156,18 @@ namespace Android.App
 					view.Tap();
 					return null;
 				case "item":
-				case "scroll":
-					var list = view as ListView;
-					if (list == null || (verb == "item" && (!hasNumber || number < 0 || number >= list.TotalCount)))
+					if (list == null || !hasNumber || number < 0 || number >= list.TotalCount)
 					{
 						return "no such list or row";
 					}
-					if (verb == "item")
+					list.ClickRow(number);
+					return null;
+				case "scroll":
+					if (list == null)
 					{
-						list.ClickRow(number);
+						return args[0] + " is not a list";
 					}
-					else
-					{
-						list.ScrollDown();
-					}
+					list.ScrollDown();
 					return null;
 				case "pick":
 					var picker = view.Descendants().OfType<NumberPicker>().FirstOrDefault();
@@ -217,19 +214,24 @@ namespace Android.App
 			return top != null && (Dialog.TopOf(top) is ProgressDialog || Windows(top).SelectMany(w => Shown(w.Decor)).OfType<ProgressBar>().Any());
 		}
 
-		/// <summary>Lays out the lists and pagers that changed.</summary>
+		/// <summary>Lays out the lists and pagers that changed, except those that are gone.</summary>
 		private static bool LayoutPass()
 		{
 			var changed = false;
 			var top = ActivityStack.Top;
 			foreach (var window in top == null ? new Window[0] : Windows(top))
 			{
-				for (var round = 0; round < 10 && window.Decor.Descendants().ToList().Aggregate(false, (any, v) => v.Layout() | any); round++)
+				for (var round = 0; round < 10 && window.Decor.Descendants().Where(v => !Gone(v)).ToList().Aggregate(false, (any, v) => v.Layout() | any); round++)
 				{
 					changed = true;
 				}
 			}
 			return changed;
+		}
+
+		private static bool Gone(View view)
+		{
+			return view != null && (view.Visibility == ViewStates.Gone || Gone(view.ParentGroup));
 		}
 
 		/// <summary>The activity's window, then its dialogs, the top one last.</summary>
@@ -259,11 +261,19 @@ namespace Android.App
 			}
 		}
 
-		/// <summary>A view on the screen by its id name; while a dialog is open only its views can be reached.</summary>
-		private static View Find(string idName)
+		/// <summary>
+		/// A view on the screen by its id name, or ID/N for the N-th child of the view ID; while a
+		/// dialog is open only its views can be reached.
+		/// </summary>
+		private static View Find(string name)
 		{
-			var id = Host.Id("id", idName);
-			return id == 0 ? null : Shown(Windows(ActivityStack.Top).Last().Decor).FirstOrDefault(v => v.Id == id);
+			var parts = name.Split('/');
+			int index;
+			var id = Host.Id("id", parts[0]);
+			var view = id == 0 ? null : Shown(Windows(ActivityStack.Top).Last().Decor).FirstOrDefault(v => v.Id == id);
+			return parts.Length == 1 ? view
+				: view is ViewGroup && int.TryParse(parts[1], out index) ? ((ViewGroup)view).GetChildAt(index)
+				: null;
 		}
 
 		#region Printing the screen
@@ -326,7 +336,7 @@ namespace Android.App
 			var text = view as TextView;
 			var list = view as ListView;
 			var pager = view as ViewPager;
-			if (named || (text != null && text.Text.Length > 0) || list != null || pager != null || view is PagerTitleStrip)
+			if (named || (text != null && text.Text.Length > 0) || list != null || pager != null || view is PagerTitleStrip || view is NumberPicker)
 			{
 				output.WriteLine(new string(' ', depth * 2) + Describe(view));
 				depth++;
@@ -339,9 +349,9 @@ namespace Android.App
 					var row = Shown(list.GetChildAt(i)).ToList();
 					var texts = row.OfType<TextView>().Where(t => t.Text.Length > 0).Select(t => t.Text.Replace("\n", " "));
 					output.WriteLine("{0}#{1} {2}", new string(' ', depth * 2), list.FirstVisible + i, string.Join(" | ", texts));
-					foreach (var named in row.Where(v => v.Id != 0 && Host.Name(v.Id) != null && (v.HasClickListener || v is EditText)))
+					foreach (var field in row.Where(v => v.Id != 0 && Host.Name(v.Id) != null && (v.HasClickListener || v is EditText)))
 					{
-						output.WriteLine("{0}  {1}", new string(' ', depth * 2), Describe(named));
+						output.WriteLine("{0}  {1}", new string(' ', depth * 2), Describe(field));
 					}
 				}
 			}

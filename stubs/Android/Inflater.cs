@@ -58,17 +58,7 @@ namespace Android.Views
 		/// <summary>Returns the root when the views were added to it, else the new view.</summary>
 		public View Inflate(int resource, ViewGroup root, bool attachToRoot)
 		{
-			var xml = Host.LoadXml("layout", resource);
-			if (xml.Name.LocalName == "merge")
-			{
-				if (root == null || !attachToRoot)
-				{
-					throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-				}
-				AddChildren(xml, root);
-				return root;
-			}
-			var view = Create(xml);
+			var view = Create(Host.LoadXml("layout", resource));
 			if (root != null && attachToRoot)
 			{
 				root.AddView(view);
@@ -77,25 +67,10 @@ namespace Android.Views
 			return view;
 		}
 
-		private void AddChildren(XElement element, ViewGroup group)
-		{
-			foreach (var child in element.Elements())
-			{
-				if (child.Name.LocalName == "include")
-				{
-					Inflate(Host.Ref((string)child.Attribute("layout")), group, true);
-				}
-				else if (child.Name.LocalName != "requestFocus")
-				{
-					group.AddView(Create(child));
-				}
-			}
-		}
-
 		/// <summary>A tag names a widget (TextView) or a class by its full name, in any case (android.support.v4.view.ViewPager, BelroVex.UI.Layout.CaptchaView).</summary>
 		private View Create(XElement element)
 		{
-			var name = element.Name.LocalName == "view" ? (string)element.Attribute("class") : element.Name.LocalName;
+			var name = element.Name.LocalName;
 			var ctor = Find(name)?.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
 			if (ctor == null)
 			{
@@ -111,10 +86,9 @@ namespace Android.Views
 				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				throw;
 			}
-			var group = view as ViewGroup;
-			if (group != null)
+			foreach (var child in element.Elements())
 			{
-				AddChildren(element, group);
+				((ViewGroup)view).AddView(Create(child));
 			}
 			return view;
 		}

@@ -1,14 +1,12 @@
 // Stand-in for the Android host (Xamarin.Android's Mono.Android): the Java.Lang, Java.Util and
 // Android.Runtime members the project calls, done on plain .NET objects.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 
 namespace Java.Lang
 {
-	public interface ICharSequence : Android.Runtime.IJavaObject, IEnumerable<char>
+	public interface ICharSequence : Android.Runtime.IJavaObject
 	{
 	}
 
@@ -51,16 +49,6 @@ namespace Java.Lang
 		public override string ToString()
 		{
 			return _value;
-		}
-
-		public IEnumerator<char> GetEnumerator()
-		{
-			return _value.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
 		}
 	}
 
@@ -165,11 +153,6 @@ namespace Java.Util
 			get { return _default ?? (_default = new Locale(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)); }
 			set { _default = value; }
 		}
-
-		public override string ToString()
-		{
-			return Language;
-		}
 	}
 }
 
@@ -182,9 +165,7 @@ namespace Android.Runtime
 
 	public enum JniHandleOwnership
 	{
-		DoNotTransfer = 0,
-		TransferLocalRef = 1,
-		TransferGlobalRef = 2
+		DoNotTransfer = 0
 	}
 
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
@@ -197,14 +178,9 @@ namespace Android.Runtime
 
 		public RegisterAttribute(string name, string signature, string connector) : this(name)
 		{
-			Signature = signature;
-			Connector = connector;
 		}
 
 		public string Name { get; private set; }
-		public string Signature { get; set; }
-		public string Connector { get; set; }
-		public bool DoNotGenerateAcw { get; set; }
 	}
 
 	/// <summary>Names the app's generated Resource class; the host maps resources through it.</summary>

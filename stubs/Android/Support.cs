@@ -248,16 +248,14 @@ namespace Android.Support.V4.View
 
 		public class PageScrolledEventArgs : EventArgs
 		{
-			public PageScrolledEventArgs(int position, float positionOffset, int positionOffsetPixels)
+			public PageScrolledEventArgs(int position, float positionOffset)
 			{
 				Position = position;
 				PositionOffset = positionOffset;
-				PositionOffsetPixels = positionOffsetPixels;
 			}
 
 			public int Position { get; private set; }
 			public float PositionOffset { get; private set; }
-			public int PositionOffsetPixels { get; private set; }
 		}
 
 		public event EventHandler<PageSelectedEventArgs> PageSelected;
@@ -298,7 +296,7 @@ namespace Android.Support.V4.View
 			_current = item;
 			_dirty = true;
 			PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
-			PageScrolled?.Invoke(this, new PageScrolledEventArgs(item, 0, 0));
+			PageScrolled?.Invoke(this, new PageScrolledEventArgs(item, 0));
 		}
 
 		/// <summary>The view of the page shown.</summary>
@@ -368,11 +366,9 @@ namespace Android.Support.V7.App
 		internal ActionBar(Android.App.Activity activity)
 		{
 			_activity = activity;
-			IsShowing = true;
 		}
 
 		internal bool HomeAsUp { get; private set; }
-		public bool IsShowing { get; private set; }
 
 		public string Title
 		{
@@ -382,7 +378,6 @@ namespace Android.Support.V7.App
 
 		public void Hide()
 		{
-			IsShowing = false;
 		}
 
 		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)

@@ -22,26 +22,16 @@ namespace Android.Views
 	[Flags]
 	public enum GravityFlags
 	{
-		NoGravity = 0,
-		CenterHorizontal = 1,
-		Left = 3,
-		Right = 5,
-		CenterVertical = 16,
-		Center = 17
+		Right = 5
 	}
 
 	public enum FocusSearchDirection
 	{
-		Backward = 1,
-		Forward = 2,
-		Up = 33,
 		Down = 130
 	}
 
 	public enum DescendantFocusability
 	{
-		BeforeDescendants = 131072,
-		AfterDescendants = 262144,
 		BlockDescendants = 393216
 	}
 
@@ -58,9 +48,7 @@ namespace Android.Views
 	public enum MotionEventActions
 	{
 		Down = 0,
-		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Up = 1
 	}
 
 	public class InflateException : Java.Lang.Exception
@@ -72,16 +60,14 @@ namespace Android.Views
 
 	public sealed class MotionEvent : Java.Lang.Object
 	{
-		internal MotionEvent(MotionEventActions action, float rawX, float rawY)
+		internal MotionEvent(MotionEventActions action, float rawX)
 		{
 			Action = action;
 			RawX = rawX;
-			RawY = rawY;
 		}
 
 		public MotionEventActions Action { get; private set; }
 		public float RawX { get; private set; }
-		public float RawY { get; private set; }
 	}
 
 	public class ViewConfiguration : Java.Lang.Object
@@ -124,10 +110,6 @@ namespace Android.Views
 				Focusable = a["focusable"] == null ? Focusable : a["focusable"] == "true";
 				FocusableInTouchMode = a["focusableInTouchMode"] == null ? FocusableInTouchMode : a["focusableInTouchMode"] == "true";
 			}
-		}
-
-		public View(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs)
-		{
 		}
 
 		internal virtual bool FocusableByDefault { get { return false; } }
@@ -310,7 +292,7 @@ namespace Android.Views
 		{
 			foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
 			{
-				var e = new MotionEvent(action, Right - 1, 0);
+				var e = new MotionEvent(action, Right - 1);
 				if (_onTouch != null && _onTouch.OnTouch(this, e))
 				{
 					continue;
@@ -397,10 +379,6 @@ namespace Android.Views
 		{
 		}
 
-		public ViewGroup(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs)
-		{
-		}
-
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
@@ -408,12 +386,7 @@ namespace Android.Views
 
 			public LayoutParams(int width, int height)
 			{
-				Width = width;
-				Height = height;
 			}
-
-			public int Width { get; set; }
-			public int Height { get; set; }
 		}
 
 		public DescendantFocusability DescendantFocusability { get; set; }

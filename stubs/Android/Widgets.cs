@@ -71,9 +71,7 @@ namespace Android.Widget
 
 		public enum BufferType
 		{
-			Normal = 0,
-			Spannable = 1,
-			Editable = 2
+			Spannable = 1
 		}
 
 		/// <summary>Every change, also one made by the app, is told to the TextChanged listeners.</summary>
@@ -82,9 +80,8 @@ namespace Android.Widget
 			get { return _text; }
 			set
 			{
-				var before = _text;
 				_text = value ?? "";
-				TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, before.Length, _text.Length));
+				TextChanged?.Invoke(this, new TextChangedEventArgs(_text));
 			}
 		}
 
@@ -131,7 +128,14 @@ namespace Android.Widget
 
 	public class EditText : TextView
 	{
-		public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
+			var a = attrs as AttributeSet;
+			Typeable = a == null || a["inputType"] != "none";
+		}
+
+		/// <summary>False for android:inputType="none": the keyboard does not open for it.</summary>
+		internal bool Typeable { get; private set; }
 
 		internal override bool FocusableByDefault { get { return true; } }
 	}
@@ -173,14 +177,7 @@ namespace Android.Widget
 
 		public enum ScaleType
 		{
-			Matrix = 0,
-			FitXy = 1,
-			FitStart = 2,
-			FitCenter = 3,
-			FitEnd = 4,
-			Center = 5,
-			CenterCrop = 6,
-			CenterInside = 7
+			FitXy = 1
 		}
 
 		internal bool HasImage { get; private set; }
@@ -235,11 +232,6 @@ namespace Android.Widget
 		internal event Action Changed;
 
 		public abstract int Count { get; }
-
-		public virtual long GetItemId(int position)
-		{
-			return position;
-		}
 
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 
@@ -308,25 +300,19 @@ namespace Android.Widget
 
 		public class ItemClickEventArgs : EventArgs
 		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+			public ItemClickEventArgs(int position)
 			{
-				Parent = parent;
-				View = view;
 				Position = position;
-				Id = id;
 			}
 
-			public AdapterView Parent { get; private set; }
-			public View View { get; private set; }
 			public int Position { get; private set; }
-			public long Id { get; private set; }
 		}
 
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 
-		internal void OnItemClick(View view, int position, long id)
+		internal void OnItemClick(int position)
 		{
-			ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+			ItemClick?.Invoke(this, new ItemClickEventArgs(position));
 		}
 	}
 
@@ -340,15 +326,13 @@ namespace Android.Widget
 
 		public class ScrollEventArgs : EventArgs
 		{
-			public ScrollEventArgs(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
+			public ScrollEventArgs(int firstVisibleItem, int visibleItemCount, int totalItemCount)
 			{
-				View = view;
 				FirstVisibleItem = firstVisibleItem;
 				VisibleItemCount = visibleItemCount;
 				TotalItemCount = totalItemCount;
 			}
 
-			public AbsListView View { get; private set; }
 			public int FirstVisibleItem { get; private set; }
 			public int VisibleItemCount { get; private set; }
 			public int TotalItemCount { get; private set; }
@@ -374,7 +358,7 @@ namespace Android.Widget
 
 		internal void OnScroll()
 		{
-			_scroll?.Invoke(this, new ScrollEventArgs(this, FirstVisible, ChildCount, TotalCount));
+			_scroll?.Invoke(this, new ScrollEventArgs(FirstVisible, ChildCount, TotalCount));
 		}
 	}
 
@@ -465,8 +449,7 @@ namespace Android.Widget
 			}
 			else
 			{
-				var count = _adapter == null ? 0 : _adapter.Count;
-				OnItemClick(row, position, position >= _headers.Count && position < _headers.Count + count ? _adapter.GetItemId(position - _headers.Count) : -1);
+				OnItemClick(position);
 			}
 		}
 

@@ -38,7 +38,8 @@ namespace BelroVex.UI.Helpers.Extensions
                     fail(response);
                 }
 
-                if (response.Status == ResponseStatus.SessionExpired)
+                // A second expired answer finds the session already ended and leaves the screens be.
+                if (response.Status == ResponseStatus.SessionExpired && Container.Resolve<ApiService>().LoginProcess != null)
                 {
                     activity.LogOut(dialogManager, false);
                 }
