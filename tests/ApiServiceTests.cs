@@ -27,7 +27,7 @@ namespace BelroVex.Tests
 
         #region Helpers
 
-        private static T Wait<T>(Action<Action<T>> call)
+        internal static T Wait<T>(Action<Action<T>> call)
         {
             var done = new TaskCompletionSource<T>();
             call(done.SetResult);
@@ -35,13 +35,13 @@ namespace BelroVex.Tests
             return done.Task.Result;
         }
 
-        private static T Ok<T>(T response) where T : ApiResponse
+        internal static T Ok<T>(T response) where T : ApiResponse
         {
             Assert.True(response.Status == ResponseStatus.Ok, response.Status + ": " + response.ErrorMessage);
             return response;
         }
 
-        private static string Captcha(ApiService api)
+        internal static string Captcha(ApiService api)
         {
             return ServerFixture.Printed("captcha " + Ok(Wait<UserCaptcha>(api.GetCaptcha)).Sid + " ");
         }
@@ -49,14 +49,14 @@ namespace BelroVex.Tests
         /// <summary>
         /// Logs in with the captcha the server printed and, on a new device, the PIN it printed.
         /// </summary>
-        private static LoginProcess Login(ApiService api, string memberId, string password, string device)
+        internal static LoginProcess Login(ApiService api, string memberId, string password, string device)
         {
             var captcha = Captcha(api);
             var login = Ok(Wait<LoginProcess>(cb => api.Login(memberId, password, device, captcha, cb)));
             return login.NeedEmailCode ? Ok(Wait<LoginProcess>(cb => api.ConfirmPincodes(cb, emailCode: ServerFixture.Printed("pin " + memberId + " ")))) : login;
         }
 
-        private static ApiService SignUp(out string memberId, out string[] codeCard)
+        internal static ApiService SignUp(out string memberId, out string[] codeCard)
         {
             var api = new ApiService("a.1.1");
             var captcha = Captcha(api);
@@ -67,17 +67,17 @@ namespace BelroVex.Tests
             return api;
         }
 
-        private static ApiService SignUp()
+        internal static ApiService SignUp()
         {
             return SignUp(out _, out _);
         }
 
-        private static string Account(ApiService api, AccountCurrency currency, int n = 0)
+        internal static string Account(ApiService api, AccountCurrency currency, int n = 0)
         {
             return api.User.GetAccountsByCurrency(currency)[n].AccountName;
         }
 
-        private static decimal Balance(ApiService api, string account)
+        internal static decimal Balance(ApiService api, string account)
         {
             return api.User.Accounts.Single(a => a.AccountName == account).Amount;
         }
@@ -85,7 +85,7 @@ namespace BelroVex.Tests
         /// <summary>
         /// Bank-wire deposit; the server keeps 1.5 %.
         /// </summary>
-        private static void Deposit(ApiService api, string account, decimal amount)
+        internal static void Deposit(ApiService api, string account, decimal amount)
         {
             var pre = Ok(Wait<PreDepositBankwire>(cb => api.DepositBankwire(new DepositBankwireData { AccountName = account, Amount = amount, BankCountry = Us, UserCountry = Us }, cb)));
             Ok(Wait<ApiResponse>(cb => api.DepositBankwire2(pre.Exchangers[0], null, cb)));
@@ -94,7 +94,7 @@ namespace BelroVex.Tests
         /// <summary>
         /// UpdateAccounts with autoupdate on, until UserAcccountsUpdated; autoupdate is off again after.
         /// </summary>
-        private static void Refresh(ApiService api)
+        internal static void Refresh(ApiService api)
         {
             var done = new ManualResetEventSlim();
             Action updated = done.Set;

@@ -26,6 +26,8 @@ namespace BelroVex.Tests
             Server.Start(port);
             Url = "http://127.0.0.1:" + port + "/acct/m/";
             Environment.SetEnvironmentVariable("BELROVEX_SERVER_URL", Url);
+            Environment.SetEnvironmentVariable("BELROVEX_ERRORS_URL", "http://127.0.0.1:" + port + "/Error/Add-Json");
+            Environment.SetEnvironmentVariable("BELROVEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "belrovex-tests-" + port));
         }
 
         /// <summary>

@@ -389,8 +389,7 @@ namespace Android.Widget
 				}
 				RemoveAllViews();
 				FirstVisible = 0;
-				TotalCount = RowCount;
-				_dirty = true;
+				MarkDirty();
 			}
 		}
 
@@ -399,27 +398,29 @@ namespace Android.Widget
 			get { return _headers.Count + (_adapter == null ? 0 : _adapter.Count) + _footers.Count; }
 		}
 
+		/// <summary>The item count follows a change at once; the rows follow at the next layout.</summary>
 		private void MarkDirty()
 		{
+			TotalCount = RowCount;
 			_dirty = true;
 		}
 
 		public void AddHeaderView(View v)
 		{
 			_headers.Add(v);
-			_dirty = true;
+			MarkDirty();
 		}
 
 		public void AddFooterView(View v)
 		{
 			_footers.Add(v);
-			_dirty = true;
+			MarkDirty();
 		}
 
 		public bool RemoveFooterView(View v)
 		{
 			var removed = _footers.Remove(v);
-			_dirty |= removed;
+			MarkDirty();
 			return removed;
 		}
 
@@ -460,7 +461,6 @@ namespace Android.Widget
 				return false;
 			}
 			_dirty = false;
-			TotalCount = RowCount;
 			FirstVisible = System.Math.Max(0, System.Math.Min(FirstVisible, TotalCount - ScreenRows));
 			RemoveAllViews();
 			for (var position = FirstVisible; position < System.Math.Min(TotalCount, FirstVisible + ScreenRows); position++)
