@@ -106,9 +106,7 @@ namespace Android.Views
 			{
 				Id = Host.Ref(a["id"]);
 				Visibility = a["visibility"] == "gone" ? ViewStates.Gone : a["visibility"] == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
-				Enabled = a["enabled"] != "false";
 				Focusable = a["focusable"] == null ? Focusable : a["focusable"] == "true";
-				FocusableInTouchMode = a["focusableInTouchMode"] == null ? FocusableInTouchMode : a["focusableInTouchMode"] == "true";
 			}
 		}
 
@@ -172,7 +170,7 @@ namespace Android.Views
 		public Context Context { get; private set; }
 		public int Id { get; set; }
 		public ViewStates Visibility { get; set; }
-		public virtual bool Enabled { get; set; }
+		public bool Enabled { get; set; }
 		public bool Clickable { get; set; }
 		public int NextFocusDownId { get; set; }
 
@@ -197,6 +195,7 @@ namespace Android.Views
 				_focusable |= value;
 			}
 		}
+
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public Resources Resources { get { return Context.Resources; } }
 		public int Width { get { return Resources.DisplayMetrics.WidthPixels; } }
