@@ -67,8 +67,9 @@ namespace Calvalin.Logging
 		#region Private Methods
 		private string GetSpecialPath(string key)
 		{
-			// The key is used directly as the file name in the personal folder.
-			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), key);
+			// The key is used directly as the file name in the user's home folder (Personal is empty
+			// here when the home folder has no Documents, which left the file in the current folder).
+			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), key);
 		}
 		#endregion
 	}

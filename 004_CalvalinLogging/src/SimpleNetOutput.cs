@@ -1,5 +1,7 @@
 using System;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Calvalin.Logging
 {
@@ -34,7 +36,8 @@ namespace Calvalin.Logging
 		#region Constructor
 		public SimpleNetOutput(IErrorStorage storage = null, string serverUrl = "http://errors.example/Error/Add-Json")
 		{
-			// The key depends on the URL's hash, so each server keeps a separate pending error.
+			// The key depends on the URL's hash, so each server keeps a separate pending error. The
+			// hash must be the same in the next run (string.GetHashCode differs from run to run).
 			_lastErrorKey = string.Format(LastErrorKeyFormat,
 				serverUrl.GetHashCode());
 

@@ -380,6 +380,10 @@ namespace Android.App
 				{
 					parts.Add("hint " + Quote(text.Hint));
 				}
+				if (text.Gravity == GravityFlags.Right)
+				{
+					parts.Add("(right-aligned)");
+				}
 			}
 			var check = view as CompoundButton;
 			if (check != null)

@@ -125,6 +125,9 @@ namespace BelroVex.UI.Activities
       this.SetUpChecker(new DigitStringChecker(), () => _memberView.Text, Resources.GetString(Resource.String.add_number_login));
 
       _dialogManager = new DialogManager(this);
+      // What the user entered survives the rebuild in OnStart (e.g. back from the PIN screen, when
+      // ContinueToMain still reads it).
+      var entered = _memberView == null ? null : Tuple.Create(_memberView.Text, _passView.Text, _rememberPasswordCheckbox.Checked);
       SetContentView(Resource.Layout.login_page);
       SupportActionBar.Hide();
 
@@ -137,6 +140,12 @@ namespace BelroVex.UI.Activities
       // The checkbox reflects whether a stored password was loaded. An empty field leaves it
       // unchecked.
       _rememberPasswordCheckbox.Checked = !string.IsNullOrEmpty(_passView.Text);
+      if (entered != null)
+      {
+        _memberView.Text = entered.Item1;
+        _passView.Text = entered.Item2;
+        _rememberPasswordCheckbox.Checked = entered.Item3;
+      }
 
       ShowBuildNumber();
 

@@ -294,6 +294,8 @@ namespace BelroVex.UI.Activities
         });
 
         BuildPage();
+        // The rebuilt captcha view holds no captcha yet.
+        _captchaView.TryLoadCaptcha();
         dialogManager.Dismiss();
       });
     }

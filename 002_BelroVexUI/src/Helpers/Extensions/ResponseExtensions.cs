@@ -14,7 +14,8 @@ namespace BelroVex.UI.Helpers.Extensions
         /// <summary>
         /// Runs on the UI thread, since replies arrive on a worker thread. The manager's dialog (if
         /// a manager is given) is dismissed first. On Ok only success runs; otherwise the error is
-        /// shown, fail runs, and a SessionExpired answer then ends the session.
+        /// shown, fail runs, and a SessionExpired answer then ends the session. No response at all
+        /// (GetContries when the download fails) counts as no connection.
         /// </summary>
         public static void CheckResponse<T>(this Activity activity, DialogManager dialogManager, T response, Action<T> success, Action<T> fail = null)
             where T : ApiResponse
@@ -26,20 +27,20 @@ namespace BelroVex.UI.Helpers.Extensions
                     dialogManager.Dismiss();
                 }
 
-                if (response.Status == ResponseStatus.Ok)
+                if (response?.Status == ResponseStatus.Ok)
                 {
                     success(response);
                     return;
                 }
 
-                PMApplication.ShowMessage(response.ErrorMessage);
+                PMApplication.ShowMessage(response == null ? BelroVex.Common.Resources.Strings.YouDontHaveConnectionToInternet : response.ErrorMessage);
                 if (fail != null)
                 {
                     fail(response);
                 }
 
                 // A second expired answer finds the session already ended and leaves the screens be.
-                if (response.Status == ResponseStatus.SessionExpired && Container.Resolve<ApiService>().LoginProcess != null)
+                if (response?.Status == ResponseStatus.SessionExpired && Container.Resolve<ApiService>().LoginProcess != null)
                 {
                     activity.LogOut(dialogManager, false);
                 }

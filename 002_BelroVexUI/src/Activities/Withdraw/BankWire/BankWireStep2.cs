@@ -10,12 +10,13 @@ namespace BelroVex.UI.Activities.Withdraw.BankWire
     public class BankWireStep2 : BankWireExchangers
     {
         /// <summary>
-        /// Over the limit the server asks for a codeword before the order is placed.
+        /// Over the limit the server asks for a codeword before the order is placed. The fee is
+        /// charged on top of the amount.
         /// </summary>
         protected override void Send(Exchanger primary, Exchanger secondary)
         {
             var account = ApiService.User.Accounts.First(a => a.AccountName == AccountName);
-            var amount = Amount;
+            var amount = Amount + Intent.GetSavedDecimal(FeeId);
             ApiService.WithdrawBankwire2(primary, secondary, account, amount, this.CheckResponseCurried<WithdrawBankwireResponse>(DialogManager, response =>
             {
                 if (response.CodeCardNumber <= 0)

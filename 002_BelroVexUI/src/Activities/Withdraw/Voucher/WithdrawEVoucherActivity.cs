@@ -46,7 +46,7 @@ namespace BelroVex.UI.Activities.Withdraw.Voucher
                 return;
             }
             ConfirmWithCodeCard(response.CodeCardNumber, Resource.String.WithdrawEVoucherOperation,
-                (code, callback) => ApiService.EVoucherCardcode(code, response.OperationId, account, amount, callback),
+                (code, callback) => ApiService.EVoucherCardcode(code, response.OperationId, account, amount + response.Fee, callback),
                 confirmed =>
                 {
                     response.EVoucher = confirmed.EVOucher;

@@ -1,0 +1,205 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Android.App;
+using BelroVex.UI;
+using BelroVex.UI.Common;
+using Calvalin.BelroVex.Common;
+using Calvalin.BelroVex.Common.Enums;
+using Calvalin.Logging;
+using OtpNet;
+using Xunit;
+
+namespace BelroVex.Tests
+{
+	/// <summary>
+	/// The one-time-password generator, connection state, logging with error reports, analytics.
+	/// </summary>
+	public class OtpAndLoggingJobsTests
+	{
+		private const string Secret = "JBSWY3DPEHPK3PXP";
+
+		private static string Logcat()
+		{
+			var path = Path.Combine(Environment.GetEnvironmentVariable("BELROVEX_DATA"), "logcat.txt");
+			return File.Exists(path) ? File.ReadAllText(path) : "";
+		}
+
+		private static SecureStorage Storage()
+		{
+			return Container.Resolve<SecureStorage>();
+		}
+
+		/// <summary>How many rows the list's adapter holds, as the screen shows it.</summary>
+		private static int Rows(string screen, string list)
+		{
+			return int.Parse(Regex.Match(screen, list + @" ListView rows \S+ of (\d+)").Groups[1].Value);
+		}
+
+		[Fact]
+		public void PasswordGenerator_WithNoSecret_OffersOne_AScannedSecretIsKeptEncrypted_AndItsCodeIsShown()
+		{
+			AppShell.LogIn(out _);
+			Storage().ResetOtpSecret(Application.Context);
+
+			var screen = AppShell.Do("click generatePasswordButton");
+			Assert.Contains("CounterContainer LinearLayout (hidden)", screen);
+			screen = AppShell.Do("click GenerateButton_", "scan " + Secret, "touch SecretCodeText_");
+			Assert.Contains("SecretCodeText_ EditText \"" + Secret + "\"", screen);
+
+			var totp = new Totp(Base32Encoding.ToBytes(Secret));
+			var earliest = totp.ComputeTotp(DateTime.UtcNow.AddSeconds(-2));
+			screen = AppShell.Do("click InitSecretButton_");
+
+			Assert.Contains("== PasswordGeneratorActivity", screen);
+			Assert.Contains(Regex.Match(screen, "PasswordView_ TextView \"(\\d{6})\"").Groups[1].Value, new[] { earliest, totp.ComputeTotp() });
+			Assert.InRange(int.Parse(Regex.Match(screen, "RemainingTimer_ TextView \"(\\d+)\"").Groups[1].Value), 1, 30);
+			Assert.Contains("menu: InitOTPMenu_", screen);
+			Assert.Equal(Secret, Storage().LoadOtpSecret(Application.Context));
+			Assert.DoesNotContain(Secret, File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("BELROVEX_DATA"), "shared_prefs", "PM_SECRET.xml")));
+		}
+
+		[Fact]
+		public void PasswordGenerator_ANewSecretFromItsMenuThatIsNotBase32_IsRefused_AndForgotten()
+		{
+			AppShell.LogIn(out _);
+			Storage().StoreOtpSecret(Secret, Application.Context);
+			Assert.Contains("CounterContainer LinearLayout\n", AppShell.Do("click generatePasswordButton"));
+
+			var screen = AppShell.Do("menu InitOTPMenu_", "type SecretCodeText_ not base32!", "click InitSecretButton_");
+
+			Assert.Contains("msg TextView \"" + PMApplication.GetString(Resource.String.InvalidFormatOFOTP) + "\"", screen);
+			Assert.Contains("NoSecretView LinearLayout\n", screen);
+			Assert.DoesNotContain("InitOTPMenu_", screen);
+			Assert.Null(Storage().LoadOtpSecret(Application.Context));
+		}
+
+		/// <summary>
+		/// RFC 6238's SHA-1 vectors (last six digits), the server time parsed and the code computed as
+		/// PasswordGeneratorActivity.OnGotDate does; the time is read from the server, so the app's own
+		/// path cannot be given a fixed one.
+		/// </summary>
+		[Theory]
+		[InlineData("2/13/09 11:31:30 PM, UTC", "005924", 30)]
+		[InlineData("5/18/33 3:33:20 AM, UTC", "279037", 10)]
+		public void TotpCode_AgainstTheServerTime_IsTheKnownOne(string dateStr, string code, int remaining)
+		{
+			var time = DateTime.ParseExact(dateStr.Substring(0, dateStr.IndexOf(',')), "M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture);
+			var totp = new Totp(Base32Encoding.ToBytes("GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ"), 30, OtpHashMode.Sha1, 6, new TimeCorrection(time));
+
+			Assert.Equal(code, totp.ComputeTotp());
+			Assert.Equal(remaining, totp.RemainingSeconds());
+		}
+
+		[Fact]
+		public void ConnectionOff_StopsPagingOfTheSupportListAndTheHistory_AndOnResumesIt()
+		{
+			var api = ApiServiceTests.SignUp(out var memberId, out _);
+			var account = ApiServiceTests.Account(api, AccountCurrency.Usd);
+			for (var i = 0; i < 25; i++)
+			{
+				ApiServiceTests.Deposit(api, account, 10);
+				ApiServiceTests.Ok(ApiServiceTests.Wait<Calvalin.BelroVex.Common.ApiDataModel.ApiResponse>(cb => api.CreateTicket("T" + i, "Payments", "text", cb)));
+			}
+			Assert.Equal(21, Rows(AppShell.LogIn(memberId, "secret"), "activity_account_list"));
+
+			AppShell.Do("net off");
+			Assert.False(PMApplication.Connected);
+			Assert.Equal(21, Rows(AppShell.Do("scroll activity_account_list", "scroll activity_account_list"), "activity_account_list"));
+			Assert.Equal(0, Rows(AppShell.Do("page 5", "scroll listview"), "listview"));
+
+			Assert.Equal(20, Rows(AppShell.Do("net on"), "listview"));
+			Assert.True(PMApplication.Connected);
+			Assert.Equal(26, Rows(AppShell.Do("page 2", "scroll activity_account_list", "scroll activity_account_list"), "activity_account_list"));
+		}
+
+		[Fact]
+		public void Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal()
+		{
+			var before = Logcat().Length;
+			AppShell.Start();
+			Log.Error("j11 {0}", "error");
+			PMApplication.Post(() => throw new InvalidOperationException("j11 unhandled"));
+
+			Assert.Contains("crash: System.InvalidOperationException: j11 unhandled", AppShell.Do("screen"));
+			var written = Logcat().Substring(before);
+			Assert.Contains("V/Trace: ", written);
+			Assert.Contains("[Trace: PMApplication] OnCreate() ", written);
+			Assert.Contains("E/Error: ", written);
+			Assert.Contains("[Error: OtpAndLoggingJobsTests] " + nameof(Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal) + "() j11 error", written);
+			Assert.Contains("F/InvalidOperationException: ", written);
+			Assert.StartsWith("{Tag:\"InvalidOperationException\", Text:\"System.InvalidOperationException: j11 unhandled", ServerFixture.Printed("error "));
+		}
+
+		/// <summary>
+		/// Two starts of the app in processes of their own, each in another folder: the first dies
+		/// (its stored password cannot be decrypted) while the error-report server is down.
+		/// </summary>
+		[Fact]
+		public void Logging_AFatalWhileTheServerIsDown_IsKept_AndSentAtTheNextStart()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var home = Path.Combine(Path.GetTempPath(), "belrovex-j11-" + port);
+			Directory.CreateDirectory(Path.Combine(home, "first", "shared_prefs"));
+			Directory.CreateDirectory(Path.Combine(home, "next"));
+			File.WriteAllText(Path.Combine(home, "first", "shared_prefs", "PM_PASSWORD.xml"), "<map><string name=\"password\">not a cipher</string></map>");
+			Func<string, string, string> run = (folder, input) =>
+			{
+				var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "BelroVex.Example.dll"))
+				{
+					WorkingDirectory = Path.Combine(home, folder), RedirectStandardInput = true, RedirectStandardOutput = true,
+				};
+				start.Environment["HOME"] = home;
+				start.Environment["BELROVEX_DATA"] = start.WorkingDirectory;
+				start.Environment["BELROVEX_SERVER_URL"] = ServerFixture.Url;
+				start.Environment["BELROVEX_ERRORS_URL"] = "http://127.0.0.1:" + port + "/Error/Add-Json";
+				using (var app = Process.Start(start))
+				{
+					app.StandardInput.Write(input);
+					app.StandardInput.Close();
+					var output = app.StandardOutput.ReadToEnd();
+					Assert.True(app.WaitForExit(30000));
+					return output;
+				}
+			};
+
+			var server = new WalletServer.Server();
+			try
+			{
+				Assert.Contains("crash: System.FormatException", run("first", ""));
+				server.Start(port);
+				Assert.Contains("== LoginActivity", run("next", "wait 1000\nquit\n"));
+				lock (server.Printed)
+					Assert.Contains(server.Printed, line => line.StartsWith("error {Tag:\"FormatException\""));
+			}
+			finally
+			{
+				server.Stop();
+				Directory.Delete(home, true);
+			}
+		}
+
+		[Fact]
+		public void Analytics_APayment_LogsItsEventWithTheSourceAccount()
+		{
+			var payee = ApiServiceTests.Account(ApiServiceTests.SignUp(), AccountCurrency.Usd);
+			var api = ApiServiceTests.SignUp(out var memberId, out _);
+			var account = ApiServiceTests.Account(api, AccountCurrency.Usd);
+			ApiServiceTests.Deposit(api, account, 100);
+			AppShell.LogIn(memberId, "secret");
+
+			var screen = AppShell.Do("page 0", "touch payment_account_source_spinner", "item listview 0", "type payment_destination_account " + payee,
+				"type payment_amount 5", "click payment_processing_button", "click proceedPayee");
+
+			Assert.Contains("msg TextView \"Payment successful\"", screen);
+			Assert.Contains("I/AppsFlyer: event Payment successful Account name=" + account, Logcat());
+		}
+	}
+}
