@@ -39,7 +39,7 @@ namespace Calvalin.Logging
 			// The key depends on the URL's hash, so each server keeps a separate pending error. The
 			// hash must be the same in the next run (string.GetHashCode differs from run to run).
 			_lastErrorKey = string.Format(LastErrorKeyFormat,
-				serverUrl.GetHashCode());
+				BitConverter.ToInt32(MD5.HashData(Encoding.UTF8.GetBytes(serverUrl)), 0));
 
 			_serverUri = new Uri(serverUrl);
 			_storage = storage ?? new EmptyErrorStorage();
