@@ -27,7 +27,10 @@ namespace BelroVex.Tests
             Url = "http://127.0.0.1:" + port + "/acct/m/";
             Environment.SetEnvironmentVariable("BELROVEX_SERVER_URL", Url);
             Environment.SetEnvironmentVariable("BELROVEX_ERRORS_URL", "http://127.0.0.1:" + port + "/Error/Add-Json");
-            Environment.SetEnvironmentVariable("BELROVEX_DATA", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "belrovex-tests-" + port));
+            var data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "belrovex-tests-" + port);
+            Environment.SetEnvironmentVariable("BELROVEX_DATA", data);
+            // ErrorStorage keeps an unsent error report in the home folder.
+            Environment.SetEnvironmentVariable("HOME", data);
         }
 
         /// <summary>

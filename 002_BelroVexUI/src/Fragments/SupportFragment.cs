@@ -162,10 +162,11 @@ namespace BelroVex.UI.Fragments
         private void OnScrollList(object sender, AbsListView.ScrollEventArgs e)
         {
             // Fires when the last item becomes visible; scroll paging is switched off before the
-            // request so repeated scroll events do not start duplicate loads.
+            // request so repeated scroll events do not start duplicate loads. The list is the
+            // sender, as the first event comes during OnCreateView, before View is set.
             if(e.TotalItemCount == e.FirstVisibleItem + e.VisibleItemCount && !_allTicketsLoaded)
             {
-                SetUpdateOnScroll(false);
+                SetUpdateOnScroll(false, (View)sender);
                 GetTickets(false);
             }
         }

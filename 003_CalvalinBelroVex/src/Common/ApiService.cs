@@ -717,8 +717,10 @@ namespace Calvalin.BelroVex.Common
 						                                           // so InsertRange cannot go out of range. Duplicates
 						                                           // already in the cache are then dropped by Id.
 						                                           var startIndex = index > _cachedTickets.Count ? _cachedTickets.Count : index;
-						                                           _cachedTickets.InsertRange(startIndex, response.Messages); 
-																   _cachedTickets = _cachedTickets.Distinct(new TicketComparer()).ToList();
+						                                           // A copy takes the page: the UI thread may still read the cached list.
+						                                           var tempList = new List<Ticket>(_cachedTickets);
+						                                           tempList.InsertRange(startIndex, response.Messages); 
+																   _cachedTickets = tempList.Distinct(new TicketComparer()).ToList();
 						                                           var res = new TicketList
 						                                                     {
 							                                                     StatusCode = 0,
