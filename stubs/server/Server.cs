@@ -233,7 +233,8 @@ namespace WalletServer
 					var payFrom = Own(m, f["fromAccount"]);
 					var payTo = Find(f["toAccount"]);
 					var paid = Amount(f["amount"]);
-					var fee = Fee(paid, PaymentFeeRate, payFrom.Currency);
+					// Between one's own accounts there is no fee, as the app's confirm screen shows.
+					var fee = payTo.Owner == m ? 0m : Fee(paid, PaymentFeeRate, payFrom.Currency);
 					if (payTo == payFrom || payTo.Currency != payFrom.Currency)
 						throw Wrong("Payments go to another account of the same currency");
 					Enough(payFrom, paid + fee);

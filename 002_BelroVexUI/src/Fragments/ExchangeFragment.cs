@@ -362,6 +362,8 @@ namespace BelroVex.UI.Fragments
                 PMApplication.ShowMessage(Resource.String.invalidAccounts);
                 return;
             }
+            // UpdateAccounts replaces User.Accounts, so the chosen wallets are read from it afresh.
+            _accounts = _accounts.Select(a => ApiService.User.Accounts.First(x => x.AccountName == a.AccountName)).ToArray();
             // Only the source wallet balance is checked, against the amount before conversion.
             if (_accounts[0].Amount < convertibleAmount)
             {
