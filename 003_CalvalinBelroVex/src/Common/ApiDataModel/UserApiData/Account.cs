@@ -25,11 +25,12 @@ namespace Calvalin.BelroVex.Common.ApiDataModel.UserApiData
         }
 
         /// <summary>
-        /// Two decimals, or up to eight for Btc, with a dot, then the currency name.
+        /// Two decimals, or up to eight for Gold and Btc (as the server keeps them), with a dot,
+        /// then the currency name.
         /// </summary>
         public static string AmountToString(decimal amount, AccountCurrency currency)
         {
-            var format = currency == AccountCurrency.Btc ? "0.00######" : "0.00";
+            var format = currency == AccountCurrency.Btc || currency == AccountCurrency.Gold ? "0.00######" : "0.00";
             return amount.ToString(format, CultureInfo.InvariantCulture) + " " + currency.GetString();
         }
     }
