@@ -248,7 +248,7 @@ namespace WalletServer
 				case "support_get_departments":
 					return Ok("Departments", Departments);
 				case "support_send_message":
-					if (!Departments.Contains(f["department"]))
+					if (!string.IsNullOrEmpty(f["department"]) && !Departments.Contains(f["department"]))
 						throw Wrong("Unknown department " + f["department"]);
 					if (string.IsNullOrWhiteSpace(f["subject"]) || string.IsNullOrWhiteSpace(f["text"]))
 						throw Wrong("The ticket needs a subject and a text");
