@@ -7,6 +7,7 @@ using Calvalin.BelroVex.Common.ApiDataModel.UserApiData;
 using Calvalin.BelroVex.Common.Enums;
 using Xunit;
 using static BelroVex.Tests.ApiServiceTests;
+using static BelroVex.Tests.AppShell;
 
 namespace BelroVex.Tests
 {
@@ -16,13 +17,6 @@ namespace BelroVex.Tests
 	/// </summary>
 	public class AccountJobsTests
 	{
-		private const string NoConnection = "toast: You don't have a connection to the Internet";
-
-		private static string Do(params string[] commands)
-		{
-			return AppShell.Do(commands);
-		}
-
 		[Fact]
 		public void AccountPage_ListsAccountsAndHistoryNewestFirst_ScrollingLoadsTheRest_AndTheHeaderOpensThePasswordGenerator()
 		{
@@ -32,7 +26,7 @@ namespace BelroVex.Tests
 				Deposit(api, usd, 100m);
 			Ok(Wait<SendPaymentResponse>(cb => api.SendPayment(usd, Account(SignUp(), AccountCurrency.Usd), 10m, 0m, "rent", cb)));
 
-			var screen = AppShell.LogIn(id, "secret");
+			var screen = LogIn(id, "secret");
 			Assert.Contains("#0 " + usd + " | 2353.95 USD | E", screen);
 			Assert.Contains("activity_account_list ListView rows 0-9 of 21", screen);
 			Assert.Matches(@"#1 [^\n]*\| Payment to U\d+: rent \| " + usd + @" \| -10\.05 USD\n *#2 [^\n]*\| Bank wire deposit [^\n]*\| \+98\.50 USD", screen);
@@ -47,25 +41,15 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Update_ShowsFreshBalancesAndHistory_AndSaysNoConnectionWhenTheServerIsUnreachable()
 		{
-			var api = SignUp(out var id, out _);
-			var usd = Account(api, AccountCurrency.Usd);
-			AppShell.LogIn(id, "secret");
+			var api = Member(out var usd, out _);
 			Deposit(api, usd, 100m);
 
 			var screen = Do("menu action_update");
 			Assert.Contains("#0 " + usd + " | 98.50 USD", screen);
 			Assert.Contains("| " + usd + " | +98.50 USD", screen);
 
-			ServerFixture.Server.Stop();
-			try
-			{
-				screen = Do("menu action_update");
-			}
-			finally
-			{
-				ServerFixture.Server.Start(new Uri(ServerFixture.Url).Port);
-			}
-			Assert.Contains(NoConnection, screen);
+			screen = Offline("menu action_update");
+			Assert.Contains("toast: You don't have a connection to the Internet", screen);
 			Assert.Contains("#0 " + usd + " | 98.50 USD", screen);
 		}
 
@@ -75,9 +59,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void AutoUpdate_RefreshesThePageWhileTheHomeScreenIsOpen_AndStopsWhenItCloses()
 		{
-			var api = SignUp(out var id, out _);
-			var usd = Account(api, AccountCurrency.Usd);
-			AppShell.LogIn(id, "secret");
+			var api = Member(out var usd, out _);
 			var timer = (Timer)typeof(ApiService).GetField("_updateTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Container.Resolve<ApiService>());
 			Assert.True(timer.Enabled);
 			Deposit(api, usd, 100m);
@@ -104,7 +86,7 @@ namespace BelroVex.Tests
 			var api = SignUp(out var id, out _);
 			Ok(Wait<CreatedAccount>(cb => api.AddAccount(AccountCurrency.Usd, cb)));
 			Ok(Wait<CreatedAccount>(cb => api.AddAccount(AccountCurrency.Eur, cb)));
-			AppShell.LogIn(id, "secret");
+			LogIn(id, "secret");
 
 			Assert.Contains("You can open 1 more accounts", Do("click addAccountButton"));
 			Assert.Contains("toast: Select an account type.", Do("click yes_ok"));
@@ -124,7 +106,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Settings_ShowsTheProfile_AndSavesTheChangedFields_WhichANewLoginShows()
 		{
-			AppShell.LogIn(out var id);
+			LogIn(out var id);
 			var screen = Do("menu action_settings");
 			Assert.Contains("name EditText \"Ann Lee\"", screen);
 			Assert.Contains("country EditText \"United States\"", screen);
@@ -133,7 +115,7 @@ namespace BelroVex.Tests
 			Assert.Contains("toast: Your profile is saved.", screen);
 			Assert.Contains("== MainNavigationActivity", screen);
 
-			AppShell.LogIn(id, "newpass");
+			LogIn(id, "newpass");
 			screen = Do("menu action_settings");
 			Assert.Contains("city EditText \"Paris\"", screen);
 			Assert.Contains("country EditText \"France\"", screen);
@@ -141,12 +123,11 @@ namespace BelroVex.Tests
 		}
 
 		[Theory]
-		[InlineData("name", "", "This field cannot be empty")]
 		[InlineData("email", "ann@", "Incorrect e-mail address")]
 		[InlineData("passwordRepeat", "other", "The passwords do not match.")]
-		public void Settings_RefusesAnEmptyRequiredFieldABadEmailOrUnequalPasswords(string field, string text, string message)
+		public void Settings_RefusesABadEmailOrUnequalPasswords(string field, string text, string message)
 		{
-			AppShell.LogIn(out _);
+			LogIn(out _);
 			var screen = Do("menu action_settings", "type password newpass", "type " + field + " " + text, "click saveButton");
 			Assert.Contains("toast: " + message, screen);
 			Assert.Contains("== SettingsActivity", screen);

@@ -339,6 +339,7 @@ namespace BelroVex.Tests
             var more = Wait<(TicketList List, bool Finished)>(cb => api.GetTickets(3, 2, false, (list, finished) => cb((list, finished))));
             Assert.Equal(new[] { "three", "two", "one" }, more.List.Messages.Select(t => t.Subject));
             Assert.True(more.Finished);
+            Assert.Equal(2, first.List.Messages.Count);
             Assert.Same(api.GetCachedTickets(), Wait<(TicketList List, bool)>(cb => api.GetTickets(1, 2, true, (list, finished) => cb((list, finished)))).List.Messages);
             Assert.Throws<Exception>(() => api.GetTickets(0, 2, false, (list, finished) => { }));
 

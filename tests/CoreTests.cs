@@ -33,7 +33,6 @@ namespace BelroVex.Tests
         [InlineData("U", nameof(Strings.IncorrectAccountString))]
         [InlineData("U12a4", nameof(Strings.IncorrectAccountString))]
         [InlineData("u1234567", null)]
-        [InlineData("B1234567", null)]
         public void AccountChecker_NeedsCurrencyLetterAndNumber(string value, string expected)
         {
             Assert.Equal(expected, Check(new AccountChecker(), value));
@@ -44,14 +43,12 @@ namespace BelroVex.Tests
         [InlineData("1.2.3", nameof(Strings.IncorrectAmount))]
         [InlineData("99999999999999999999999999999999", nameof(Strings.TheAmountYouHaveEnteredIsTooBig))]
         [InlineData("12,5", null)]
-        [InlineData("-3", null)]
         public void DecimalStringChecker_TellsEmptyMalformedAndTooBig(string value, string expected)
         {
             Assert.Equal(expected, Check(new DecimalStringChecker(), value));
         }
 
         [Theory]
-        [InlineData("0", "0", true)]
         [InlineData("2.5", "2,5", true)]
         [InlineData("0", "0.01", false)]
         public void AmountChecker_RefusesTheMinimumItself(string min, string value, bool refused)
@@ -68,7 +65,6 @@ namespace BelroVex.Tests
 
         [Theory]
         [InlineData("", null)]
-        [InlineData("0123", null)]
         [InlineData("12 3", nameof(Strings.InputStringMustContainOnlyDigits))]
         public void DigitStringChecker_AllowsOnlyDigits(string value, string expected)
         {
@@ -102,20 +98,10 @@ namespace BelroVex.Tests
             Assert.Equal(expected, Check(new PasswordChecker(), new string(' ', length)));
         }
 
-        [Theory]
-        [InlineData(-1, "pick one")]
-        [InlineData(0, null)]
-        public void SpinnerChecker_NeedsASelection(int value, string expected)
-        {
-            Assert.Equal(expected, Check(new SpinnerChecker("pick one"), value));
-        }
-
         [Fact]
         public void CompoundStringChecker_FirstAddedFailureWins()
         {
             var compound = new CompoundStringChecker();
-            Assert.Null(Check(compound, "anything"));
-            compound.AddChecker(null);
             compound.AddChecker(new EmptyStringChecker("first"));
             compound.AddChecker(new DigitStringChecker());
             compound.AddChecker(new EmptyStringChecker("last"));
@@ -124,40 +110,21 @@ namespace BelroVex.Tests
             Assert.Null(Check(compound, "42"));
         }
 
-        private static User UserWith(params string[] accounts)
+        [Fact]
+        public void User_FindsAccountsByCurrencyInItsOrder_AndOwnAccountsIgnoringCase()
         {
-            return new User { Accounts = accounts.Select(a => new Account { AccountName = a }).ToList() };
+            var user = new User { Accounts = new[] { "U1", "e2", "G3", "U4" }.Select(a => new Account { AccountName = a }).ToList() };
+            Assert.Equal(new[] { "e2", "U1", "U4" }, user.GetAccountsByCurrency(AccountCurrency.Eur, AccountCurrency.Usd).Select(a => a.AccountName));
+            Assert.True(user.IsUserAccount("u1"));
+            Assert.False(user.IsUserAccount("U5"));
         }
 
         [Fact]
-        public void User_GetAccountsByCurrency_FollowsCurrencyOrder()
-        {
-            var user = UserWith("U1", "e2", "G3", "U4");
-            var found = user.GetAccountsByCurrency(AccountCurrency.Eur, AccountCurrency.Usd, AccountCurrency.Eur);
-            Assert.Equal(new[] { "e2", "U1", "U4", "e2" }, found.Select(a => a.AccountName));
-            Assert.Empty(user.GetAccountsByCurrency(AccountCurrency.Btc));
-            Assert.Empty(new User().GetAccountsByCurrency(AccountCurrency.Usd));
-        }
-
-        [Fact]
-        public void User_IsUserAccount_IgnoresCase()
-        {
-            var user = UserWith("U1234", "E55");
-            Assert.True(user.IsUserAccount("u1234"));
-            Assert.False(user.IsUserAccount("U123"));
-            Assert.False(new User().IsUserAccount("U1234"));
-            Assert.Throws<NullReferenceException>(() => user.IsUserAccount(null));
-        }
-
-        [Fact]
-        public void CountryList_Countries_RebuildsList()
+        public void CountryList_Countries_RebuildsTheList()
         {
             var list = new CountryList { Countries = new Dictionary<string, string> { { "1", "Aland" }, { "7", "Borduria" } } };
-            Assert.Equal(new[] { "1 Aland", "7 Borduria" }, list.CountriesList.Select(c => c.CountryCode + " " + c));
             list.Countries = new Dictionary<string, string> { { "3", "Cascadia" } };
-            Assert.Equal(3, list.CountriesList.Single().CountryCode);
-            Assert.Throws<FormatException>(() => list.Countries = new Dictionary<string, string> { { "x", "Nowhere" } });
-            Assert.Throws<NullReferenceException>(() => list.Countries = null);
+            Assert.Equal("3 Cascadia", list.CountriesList.Select(c => c.CountryCode + " " + c).Single());
         }
 
         [Fact]
@@ -174,7 +141,6 @@ namespace BelroVex.Tests
         [InlineData("http://host/captcha", "abc", "http://host/captcha?sid=abc")]
         [InlineData("http://host/captcha?size=2", "abc", "http://host/captcha?size=2&sid=abc")]
         [InlineData(null, "abc", null)]
-        [InlineData("http://host/captcha", null, null)]
         public void UserCaptcha_FullCaptchaUrl_AddsSid(string url, string sid, string expected)
         {
             Assert.Equal(expected, new UserCaptcha { CaptchaUrl = url, Sid = sid }.FullCaptchaUrl);

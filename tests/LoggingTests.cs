@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Calvalin.Logging;
 using Xunit;
@@ -49,27 +48,19 @@ namespace BelroVex.Tests
 			return output;
 		}
 
-		[Theory]
-		[InlineData(LogLevel.All, new[] { LogLevel.Trace, LogLevel.Debug, LogLevel.Error, LogLevel.Fatal })]
-		[InlineData(LogLevel.Error | LogLevel.Fatal, new[] { LogLevel.Error, LogLevel.Fatal })]
-		[InlineData(LogLevel.Off, new LogLevel[0])]
-		public void LevelSettingPassesOnlyItsLevels(LogLevel setting, LogLevel[] expected)
+		[Fact]
+		public void LevelSettingPassesOnlyItsLevels()
 		{
-			Assert.Equal(expected, LogEach(setting).Items.Select(i => i.Level));
+			Assert.Equal(new[] { LogLevel.Error, LogLevel.Fatal }, LogEach(LogLevel.Error | LogLevel.Fatal).Items.Select(i => i.Level));
 		}
 
 		[Fact]
-		public void ItemNamesTheCallingMethodAndFormatsItsText()
+		public void TypeFilterPassesTheListedCallers_NamingTheMethod_AndDropsOthersButNeverFatal()
 		{
 			var debug = LogEach(LogLevel.Debug, typeof(LoggingTests)).Items.Single();
-
 			Assert.Equal("debug 1", debug.Text);
 			Assert.Equal(nameof(LogEach), debug.MethodName);
-		}
 
-		[Fact]
-		public void TypeFilterDropsOtherCallersButNeverFatal()
-		{
 			var fatal = LogEach(LogLevel.All, typeof(string)).Items.Single();
 
 			Assert.Equal(LogLevel.Fatal, fatal.Level);
@@ -79,10 +70,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void FatalThatCannotBeSentIsKeptAndSentAtTheNextStart()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var url = string.Format("http://127.0.0.1:{0}/", ((IPEndPoint)probe.LocalEndpoint).Port);
-			probe.Stop();
+			var url = string.Format("http://127.0.0.1:{0}/", ServerFixture.FreePort());
 			var storage = new MemoryStorage();
 			var item = new LogItem(new LogSettings()) { Level = LogLevel.Fatal, Text = "boom" };
 

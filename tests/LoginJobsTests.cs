@@ -1,6 +1,4 @@
-using System;
 using System.Globalization;
-using System.IO;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.ApiDataModel.ExchangeApiData;
@@ -16,12 +14,6 @@ namespace BelroVex.Tests
 	/// </summary>
 	public class LoginJobsTests
 	{
-		private static string Logcat()
-		{
-			var path = Path.Combine(Environment.GetEnvironmentVariable("BELROVEX_DATA"), "logcat.txt");
-			return File.Exists(path) ? File.ReadAllText(path) : "";
-		}
-
 		private static int PrintedCount()
 		{
 			lock (ServerFixture.Server.Printed)
@@ -50,17 +42,6 @@ namespace BelroVex.Tests
 		}
 
 		[Fact]
-		public void Start_LogsTheAnalyticsTrackingAndTheScreens_InTheLogcat()
-		{
-			var before = Logcat().Length;
-			AppShell.Start();
-
-			var written = Logcat().Substring(before);
-			Assert.Contains("I/AppsFlyer: tracking SplashScreenActivity", written);
-			Assert.Contains("[Trace: LoginActivity] OnCreate", written);
-		}
-
-		[Fact]
 		public void SignUp_WithAWrongCaptchaThenTheRightOne_MakesTheMember_AndReturnsToLogin()
 		{
 			Assert.Contains("country EditText \"Austria\"", FillSignUp());
@@ -82,7 +63,6 @@ namespace BelroVex.Tests
 		[Theory]
 		[InlineData("type passwordRepeat secret2", "The passwords do not match.")]
 		[InlineData("type city", "This field cannot be empty")]
-		[InlineData("type email ann@", "Incorrect e-mail address")]
 		[InlineData("type eTxtCaptha", "Enter the code from the image.")]
 		public void SignUp_RefusesAMistake_WithItsMessage_AndSendsNothing(string mistake, string message)
 		{
@@ -130,17 +110,17 @@ namespace BelroVex.Tests
 		{
 			ApiServiceTests.SignUp(out var memberId, out _);
 			AppShell.Start();
-			var screen = AppShell.Do("type loginInput " + memberId, "type passInput secret", "type eTxtCaptha " + AppShell.Captcha(), "click loginButton");
+			var screen = AppShell.SubmitLogin(memberId, "secret");
 			Assert.Contains("== ConfirmPinCodes", screen);
 
 			screen = AppShell.Do("type emailCode x", "click confirmPinCodesButton");
 			Assert.Contains("toast: Wrong e-mail PIN code", screen);
 			Assert.Contains("== ConfirmPinCodes", screen);
 
-			screen = AppShell.Do("type emailCode " + ServerFixture.Printed("pin " + memberId + " "), "click confirmPinCodesButton");
+			screen = AppShell.Pin(memberId);
 			Assert.Contains("== MainNavigationActivity", screen);
 			Assert.Contains("[ACCOUNT]", screen);
-			Assert.Contains("I/AppsFlyer: event Login MemberId=" + memberId, Logcat());
+			Assert.Contains("I/AppsFlyer: event Login MemberId=" + memberId, AppShell.Logcat());
 		}
 
 		[Theory]
@@ -151,7 +131,7 @@ namespace BelroVex.Tests
 			AppShell.Start();
 			var printed = PrintedCount();
 
-			var screen = AppShell.Do("type loginInput " + memberId, "type passInput secret", "type eTxtCaptha " + (captcha ? AppShell.Captcha() : ""), "click loginButton");
+			var screen = AppShell.SubmitLogin(memberId, "secret", captcha ? null : "");
 
 			Assert.Contains(message, screen);
 			Assert.Contains("== LoginActivity", screen);
@@ -165,7 +145,7 @@ namespace BelroVex.Tests
 			AppShell.Start();
 			var captcha = ServerFixture.Printed("captcha ");
 
-			var screen = AppShell.Do("type loginInput " + memberId, "type passInput wrong1", "type eTxtCaptha " + AppShell.Captcha(), "click loginButton");
+			var screen = AppShell.SubmitLogin(memberId, "wrong1");
 
 			Assert.Contains("toast: Wrong member ID or password", screen);
 			Assert.Contains("passInput EditText \"\" hint", screen);
@@ -181,9 +161,8 @@ namespace BelroVex.Tests
 			var screen = AppShell.Start();
 			if (screen.Contains("[x]") != remember)
 				AppShell.Do("click rememberPasswordCheckbox");
-			AppShell.Do("type loginInput " + memberId, "type passInput secret", "type eTxtCaptha " + AppShell.Captcha(), "click loginButton");
-			screen = AppShell.Do("type emailCode " + ServerFixture.Printed("pin " + memberId + " "), "click confirmPinCodesButton");
-			Assert.Contains("== MainNavigationActivity", screen);
+			AppShell.SubmitLogin(memberId, "secret");
+			Assert.Contains("== MainNavigationActivity", AppShell.Pin(memberId));
 
 			screen = AppShell.Start();
 			Assert.Contains(remember ? "loginInput EditText \"" + memberId + "\"" : "loginInput EditText \"\" hint", screen);

@@ -1,18 +1,17 @@
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Android.App;
 using BelroVex.UI;
 using BelroVex.UI.Common;
 using Calvalin.BelroVex.Common;
+using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.Enums;
 using Calvalin.Logging;
 using OtpNet;
 using Xunit;
+using static BelroVex.Tests.ApiServiceTests;
 
 namespace BelroVex.Tests
 {
@@ -22,12 +21,6 @@ namespace BelroVex.Tests
 	public class OtpAndLoggingJobsTests
 	{
 		private const string Secret = "JBSWY3DPEHPK3PXP";
-
-		private static string Logcat()
-		{
-			var path = Path.Combine(Environment.GetEnvironmentVariable("BELROVEX_DATA"), "logcat.txt");
-			return File.Exists(path) ? File.ReadAllText(path) : "";
-		}
 
 		private static SecureStorage Storage()
 		{
@@ -78,32 +71,32 @@ namespace BelroVex.Tests
 			Assert.Null(Storage().LoadOtpSecret(Application.Context));
 		}
 
-		/// <summary>
-		/// RFC 6238's SHA-1 vectors (last six digits), the server time parsed and the code computed as
-		/// PasswordGeneratorActivity.OnGotDate does; the time is read from the server, so the app's own
-		/// path cannot be given a fixed one.
-		/// </summary>
-		[Theory]
-		[InlineData("2/13/09 11:31:30 PM, UTC", "005924", 30)]
-		[InlineData("5/18/33 3:33:20 AM, UTC", "279037", 10)]
-		public void TotpCode_AgainstTheServerTime_IsTheKnownOne(string dateStr, string code, int remaining)
+		/// <summary>RFC 6238's SHA-1 secret at its time 1234567890, given as the server's time.</summary>
+		[Fact]
+		public void PasswordGenerator_ShowsTheKnownCode_ForAKnownSecretAtTheServersTime()
 		{
-			var time = DateTime.ParseExact(dateStr.Substring(0, dateStr.IndexOf(',')), "M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture);
-			var totp = new Totp(Base32Encoding.ToBytes("GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ"), 30, OtpHashMode.Sha1, 6, new TimeCorrection(time));
-
-			Assert.Equal(code, totp.ComputeTotp());
-			Assert.Equal(remaining, totp.RemainingSeconds());
+			AppShell.LogIn(out _);
+			Storage().StoreOtpSecret("GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ", Application.Context);
+			ServerFixture.Server.Clock = () => new DateTime(2009, 2, 13, 23, 31, 30, DateTimeKind.Utc);
+			try
+			{
+				Assert.Contains("PasswordView_ TextView \"005924\"", AppShell.Do("click generatePasswordButton"));
+			}
+			finally
+			{
+				ServerFixture.Server.Clock = () => DateTime.UtcNow;
+			}
 		}
 
 		[Fact]
 		public void ConnectionOff_StopsPagingOfTheSupportListAndTheHistory_AndOnResumesIt()
 		{
-			var api = ApiServiceTests.SignUp(out var memberId, out _);
-			var account = ApiServiceTests.Account(api, AccountCurrency.Usd);
+			var api = SignUp(out var memberId, out _);
+			var account = Account(api, AccountCurrency.Usd);
 			for (var i = 0; i < 25; i++)
 			{
-				ApiServiceTests.Deposit(api, account, 10);
-				ApiServiceTests.Ok(ApiServiceTests.Wait<Calvalin.BelroVex.Common.ApiDataModel.ApiResponse>(cb => api.CreateTicket("T" + i, "Payments", "text", cb)));
+				Deposit(api, account, 10);
+				Ok(Wait<ApiResponse>(cb => api.CreateTicket("T" + i, "Payments", "text", cb)));
 			}
 			Assert.Equal(21, Rows(AppShell.LogIn(memberId, "secret"), "activity_account_list"));
 
@@ -120,15 +113,16 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal()
 		{
-			var before = Logcat().Length;
+			var before = AppShell.Logcat().Length;
 			AppShell.Start();
 			Log.Error("j11 {0}", "error");
 			PMApplication.Post(() => throw new InvalidOperationException("j11 unhandled"));
 
 			Assert.Contains("crash: System.InvalidOperationException: j11 unhandled", AppShell.Do("screen"));
-			var written = Logcat().Substring(before);
+			var written = AppShell.Logcat().Substring(before);
 			Assert.Contains("V/Trace: ", written);
 			Assert.Contains("[Trace: PMApplication] OnCreate() ", written);
+			Assert.Contains("[Trace: LoginActivity] OnCreate", written);
 			Assert.Contains("E/Error: ", written);
 			Assert.Contains("[Error: OtpAndLoggingJobsTests] " + nameof(Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal) + "() j11 error", written);
 			Assert.Contains("F/InvalidOperationException: ", written);
@@ -142,10 +136,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Logging_AFatalWhileTheServerIsDown_IsKept_AndSentAtTheNextStart()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			var port = ServerFixture.FreePort();
 			var home = Path.Combine(Path.GetTempPath(), "belrovex-j11-" + port);
 			Directory.CreateDirectory(Path.Combine(home, "first", "shared_prefs"));
 			Directory.CreateDirectory(Path.Combine(home, "next"));
@@ -187,19 +178,19 @@ namespace BelroVex.Tests
 		}
 
 		[Fact]
-		public void Analytics_APayment_LogsItsEventWithTheSourceAccount()
+		public void Analytics_TracksFromTheStart_AndAPaymentLogsItsEventWithTheSourceAccount()
 		{
-			var payee = ApiServiceTests.Account(ApiServiceTests.SignUp(), AccountCurrency.Usd);
-			var api = ApiServiceTests.SignUp(out var memberId, out _);
-			var account = ApiServiceTests.Account(api, AccountCurrency.Usd);
-			ApiServiceTests.Deposit(api, account, 100);
-			AppShell.LogIn(memberId, "secret");
+			var payee = Account(SignUp(), AccountCurrency.Usd);
+			var before = AppShell.Logcat().Length;
+			AppShell.Member(out var account, out _, 100);
 
 			var screen = AppShell.Do("page 0", "touch payment_account_source_spinner", "item listview 0", "type payment_destination_account " + payee,
 				"type payment_amount 5", "click payment_processing_button", "click proceedPayee");
 
 			Assert.Contains("msg TextView \"Payment successful\"", screen);
-			Assert.Contains("I/AppsFlyer: event Payment successful Account name=" + account, Logcat());
+			var written = AppShell.Logcat().Substring(before);
+			Assert.Contains("I/AppsFlyer: tracking SplashScreenActivity", written);
+			Assert.Contains("I/AppsFlyer: event Payment successful Account name=" + account, written);
 		}
 	}
 }

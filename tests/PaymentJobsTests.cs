@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.Enums;
@@ -6,32 +5,16 @@ using CreatedAccount = Calvalin.BelroVex.Common.ApiDataModel.UserApiData.Created
 using PayeeList = Calvalin.BelroVex.Common.ApiDataModel.PaymentApiData.PayeeList;
 using Xunit;
 using static BelroVex.Tests.ApiServiceTests;
+using static BelroVex.Tests.AppShell;
 
 namespace BelroVex.Tests
 {
 	/// <summary>
-	/// The Payment (page 0) and Exchange (page 1) pages, as a new member.
+	/// The Payment (page 0) and Exchange (page 1) pages, as a new member (most with 1970 USD, a bank
+	/// wire of 2000).
 	/// </summary>
 	public class PaymentJobsTests
 	{
-		/// <summary>
-		/// A new member with 1970 USD (a bank wire of 2000), logged in through the app; the returned
-		/// service is the member's own second session, for the server's side.
-		/// </summary>
-		private static ApiService Member(out string usd, out string[] card)
-		{
-			var api = SignUp(out var id, out card);
-			usd = Account(api, AccountCurrency.Usd);
-			Deposit(api, usd, 2000m);
-			AppShell.LogIn(id, "secret");
-			return api;
-		}
-
-		private static string Do(params string[] commands)
-		{
-			return AppShell.Do(commands);
-		}
-
 		private static string Pay(string to, string amount)
 		{
 			return Do("page 0", "touch payment_account_source_spinner", "item listview 0",
@@ -41,7 +24,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Payment_ToAPayeeFromTheServer_ShowsTheFee_SendsIt_AndClearsTheForm()
 		{
-			var api = Member(out var usd, out _);
+			var api = Member(out var usd, out _, 2000m);
 			var to = Account(SignUp(), AccountCurrency.Usd);
 			Ok(Wait<ApiResponse>(cb => api.AddPayee("Bob", to, "", "", cb)));
 
@@ -72,7 +55,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void AddPayee_FromTheFooter_FillsTheDestination_AndAnotherDestinationResetsThePayee()
 		{
-			var api = Member(out var usd, out _);
+			var api = Member(out var usd, out _, 2000m);
 			var to = Account(SignUp(), AccountCurrency.Usd);
 			Do("page 0", "touch payment_payee", "item listview 0", "type payeeName Bob", "type payeeAccount U9999999");
 			Assert.Contains("toast: Unknown account U9999999", Do("click addPayeeButton"));
@@ -86,7 +69,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Payment_ToOnesOwnAccount_HasNoFee_OnTheScreenOrAtTheServer()
 		{
-			var api = Member(out var usd, out _);
+			var api = Member(out var usd, out _, 2000m);
 			var own = Ok(Wait<CreatedAccount>(cb => api.AddAccount(AccountCurrency.Usd, cb))).NewAccount.AccountName;
 			Do("menu action_update");
 			Assert.Contains("amount TextView \"100 USD\"", Pay(own, "100"));
@@ -102,7 +85,7 @@ namespace BelroVex.Tests
 		[InlineData(true, "E1000002", "10", "The payee account is in another currency.")]
 		public void Payment_WithAHarmlessMistake_SaysSo_AndSendsNothing(bool source, string to, string amount, string toast)
 		{
-			var api = Member(out var usd, out _);
+			var api = Member(out var usd, out _, 2000m);
 			var screen = source ? Pay(to, amount)
 				: Do("page 0", "type payment_destination_account " + to, "type payment_amount " + amount, "click payment_processing_button");
 			Assert.Contains("toast: " + toast, screen);
@@ -114,9 +97,10 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Payment_OverTheLimit_AsksTheCodeCard_RefusesLettersAndAWrongCode_AndTheRightOneSendsIt()
 		{
-			var api = Member(out var usd, out var card);
+			var api = Member(out var usd, out var card, 2000m);
 			var screen = Pay(Account(SignUp(), AccountCurrency.Usd), "1500") + Do("click proceedPayee");
-			var codeword = card[int.Parse(Regex.Match(screen, @"codeword No\. (\d+) of your code card to send a payment\.").Groups[1].Value) - 1];
+			Assert.Matches(@"codeword No\. \d+ of your code card to send a payment\.", screen);
+			var codeword = Codeword(screen, card);
 			Assert.Contains("toast: Incorrect code card number", Do("type codecardnumber abcd", "click confirmcodecard"));
 			screen = Do("type codecardnumber 1" + codeword, "click confirmcodecard");
 			Assert.Matches("toast: Wrong code for codeword", screen);
@@ -132,9 +116,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Exchange_AtTheServersRate_ResetsThePage_AndTheBalancesFollow()
 		{
-			var api = SignUp(out var id, out _);
-			var usd = Account(api, AccountCurrency.Usd);
-			AppShell.LogIn(id, "secret");
+			var api = Member(out var usd, out _);
 			Deposit(api, usd, 2000m);
 			Do("menu action_update");
 
@@ -157,7 +139,7 @@ namespace BelroVex.Tests
 		[InlineData("1970.01", "There is not enough money in the source wallet.")]
 		public void Exchange_Next_RefusesAnEmptyZeroOrTooBigAmount(string amount, string toast)
 		{
-			Member(out _, out _);
+			Member(out _, out _, 2000m);
 			Assert.Contains("toast: " + toast, Do("page 1", "type exchangeAmount " + amount, "click nextButton"));
 		}
 
@@ -169,7 +151,7 @@ namespace BelroVex.Tests
 		[InlineData(2, "toast: You have no wallet in the selected currency.")]
 		public void Exchange_Currencies_RefuseTheSameTwiceOrOneWithoutAWallet(int second, string toast)
 		{
-			Member(out _, out _);
+			Member(out _, out _, 2000m);
 			Container.Resolve<ApiService>().User.Accounts.RemoveAt(2);
 			var screen = Do("page 1", "click firstCurrenciesButton", "pick secondPickerContainer " + second, "click cancelExchangeButton");
 			Assert.Contains(toast, screen);
@@ -179,7 +161,7 @@ namespace BelroVex.Tests
 		[Fact]
 		public void Exchange_OtherCurrencyAndWallet_OrSaysThereIsNoOtherWallet()
 		{
-			var api = Member(out _, out _);
+			var api = Member(out _, out _, 2000m);
 			var screen = Do("page 1", "click secondCurrenciesButton", "pick secondPickerContainer 2", "click cancelExchangeButton", "type exchangeAmount 100");
 			Assert.Contains("equationText TextView \"1 USD = 0.0004255319 Gold\"", screen);
 			Assert.Contains("exchangeAmountText1 TextView \"0.04255319 Gold\"", screen);

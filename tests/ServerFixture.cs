@@ -18,10 +18,7 @@ namespace BelroVex.Tests
         [ModuleInitializer]
         internal static void Start()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = FreePort();
             Server = new WalletServer.Server();
             Server.Start(port);
             Url = "http://127.0.0.1:" + port + "/acct/m/";
@@ -31,6 +28,16 @@ namespace BelroVex.Tests
             Environment.SetEnvironmentVariable("BELROVEX_DATA", data);
             // ErrorStorage keeps an unsent error report in the home folder.
             Environment.SetEnvironmentVariable("HOME", data);
+        }
+
+        /// <summary>A loopback port nothing listens on.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>

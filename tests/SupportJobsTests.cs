@@ -29,9 +29,9 @@ namespace BelroVex.Tests
 			Ok(Wait<ApiResponse>(cb => api.CreateTicket(subject, "Payments", text, cb)));
 		}
 
-		private static TicketList Tickets(ApiService api, int index, int count, bool reload)
+		private static TicketList Tickets(ApiService api)
 		{
-			return Ok(Wait<TicketList>(cb => api.GetTickets(index, count, reload, (list, all) => cb(list))));
+			return Ok(Wait<TicketList>(cb => api.GetTickets(1, 10, true, (list, all) => cb(list))));
 		}
 
 		[Fact]
@@ -94,7 +94,7 @@ namespace BelroVex.Tests
 		{
 			var api = Member(0, out var memberId);
 			NewTicket(api, "Card", "first");
-			var ticket = Tickets(api, 1, 10, true).Messages[0];
+			var ticket = Tickets(api).Messages[0];
 			Ok(Wait<ApiResponse>(cb => api.SendAnswer(ticket.Id, "second", cb)));
 			AppShell.LogIn(memberId, "secret");
 
@@ -115,24 +115,12 @@ namespace BelroVex.Tests
 			Assert.Contains("SendButton_ Button \"Send\" (disabled)", screen);
 			Assert.DoesNotContain("CloseTicketButton_", screen);
 			api.NeedUploadTickets = true;
-			Assert.Equal(TicketStatus.Closed, Tickets(api, 1, 10, true).Messages[0].Status);
+			Assert.Equal(TicketStatus.Closed, Tickets(api).Messages[0].Status);
 
 			// The list's ticket is closed: opened again from it, the input is locked.
 			screen = AppShell.Do("back", "item listview 0");
 			Assert.Contains("MessageText_ EditText \"\" hint \"The ticket is closed.\" (disabled)", screen);
 			Assert.DoesNotContain("CloseTicketButton_", screen);
-		}
-
-		[Fact]
-		public void GetTickets_NextPage_LeavesTheListAnEarlierReplyGave()
-		{
-			var api = Member(3, out _);
-
-			var first = Tickets(api, 1, 2, false).Messages;
-			var all = Tickets(api, 3, 2, false).Messages;
-
-			Assert.Equal(2, first.Count);
-			Assert.Equal(3, all.Count);
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Text.RegularExpressions;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel;
@@ -6,6 +5,7 @@ using Calvalin.BelroVex.Common.ApiDataModel.TransferApiData;
 using Calvalin.BelroVex.Common.Enums;
 using Xunit;
 using static BelroVex.Tests.ApiServiceTests;
+using static BelroVex.Tests.AppShell;
 
 namespace BelroVex.Tests
 {
@@ -14,33 +14,9 @@ namespace BelroVex.Tests
 	/// </summary>
 	public class TransferJobsTests
 	{
-		/// <summary>
-		/// A new member, funded by a bank wire of amount, logged in through the app; the returned
-		/// service is the member's own second session, for the server's side.
-		/// </summary>
-		private static ApiService Member(out string usd, out string[] card, decimal amount = 0)
-		{
-			var api = SignUp(out var id, out card);
-			usd = Account(api, AccountCurrency.Usd);
-			if (amount > 0)
-				Deposit(api, usd, amount);
-			AppShell.LogIn(id, "secret");
-			return api;
-		}
-
-		private static string Do(params string[] commands)
-		{
-			return AppShell.Do(commands);
-		}
-
 		private static string Open(int page, int item)
 		{
 			return Do("page " + page, "click itemsList/" + item, "click transfer_account", "item listview 0");
-		}
-
-		private static string Codeword(string screen, string[] card)
-		{
-			return card[int.Parse(Regex.Match(screen, @"codeword No\. (\d+)").Groups[1].Value) - 1];
 		}
 
 		[Fact]
@@ -138,13 +114,14 @@ namespace BelroVex.Tests
 			Ok(Wait<ApiResponse>(cb => taker.ConfirmDepositEvoucher(Account(taker, AccountCurrency.Usd), 2000m, cb)));
 		}
 
-		[Theory]
-		[InlineData(3, 3)]
-		[InlineData(4, 2)]
-		public void CertifiedPartners_AreListed_AndTheChosenOneOpensItsLink(int page, int item)
+		/// <summary>
+		/// The Withdraw page's last item opens the same list through the same list fragment.
+		/// </summary>
+		[Fact]
+		public void CertifiedPartners_AreListed_AndTheChosenOneOpensItsLink()
 		{
 			Member(out _, out _);
-			var screen = Do("page " + page, "click itemsList/" + item);
+			var screen = Do("page 3", "click itemsList/3");
 			Assert.Contains("== PartnersActivity", screen);
 			Assert.Contains("#2 Silverline Trade", screen);
 			Assert.Contains("opened: https://northgate-money.example", Do("item PartnersListView 1"));
@@ -158,16 +135,7 @@ namespace BelroVex.Tests
 		{
 			Member(out _, out _);
 			Open(4, 0);
-			string screen;
-			ServerFixture.Server.Stop();
-			try
-			{
-				screen = Do("click bank_country");
-			}
-			finally
-			{
-				ServerFixture.Server.Start(new Uri(ServerFixture.Url).Port);
-			}
+			var screen = Offline("click bank_country");
 			Assert.Contains("toast: You don't have a connection to the Internet", screen);
 			Assert.Contains("#3 Canada", Do("click bank_country"));
 		}

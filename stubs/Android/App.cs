@@ -51,8 +51,7 @@ namespace Android.App
 	public enum Result
 	{
 		Canceled = 0,
-		Ok = -1,
-		FirstUser = 1
+		Ok = -1
 	}
 
 	public class Application : ContextWrapper
@@ -79,14 +78,7 @@ namespace Android.App
 		}
 	}
 
-	public class ContextThemeWrapper : ContextWrapper
-	{
-		public void SetTheme(int resid)
-		{
-		}
-	}
-
-	public class Activity : ContextThemeWrapper
+	public class Activity : ContextWrapper
 	{
 		internal int State;
 		internal bool Finishing;
@@ -135,7 +127,11 @@ namespace Android.App
 			return false;
 		}
 
-		public void InvalidateOptionsMenu()
+		public void SetTheme(int resid)
+		{
+		}
+
+		internal void InvalidateOptionsMenu()
 		{
 			_menuValid = false;
 		}
@@ -155,7 +151,7 @@ namespace Android.App
 			}
 		}
 
-		/// <summary>The activity first, then the fragments that show their menu.</summary>
+		/// <summary>A chosen menu item goes to the activity; AppCompatActivity passes it on to its fragments.</summary>
 		internal virtual bool SelectMenuItem(IMenuItem item)
 		{
 			return OnOptionsItemSelected(item);
@@ -209,7 +205,7 @@ namespace Android.App
 			ResultData = data;
 		}
 
-		public virtual void Finish()
+		public void Finish()
 		{
 			ActivityStack.Finish(this);
 		}
@@ -290,10 +286,7 @@ namespace Android.App
 			{
 				if (intent.Component == null)
 				{
-					if (intent.Action != Intent.ActionView || intent.Data == null)
-					{
-						throw new Java.Lang.Exception("No Activity found to handle " + intent.Action);
-					}
+					// An ActionView intent: the browser opens its address.
 					lock (OpenedUrls)
 					{
 						OpenedUrls.Add(intent.Data.ToString());
@@ -468,11 +461,6 @@ namespace Android.App
 			}
 		}
 
-		public void Cancel()
-		{
-			Dismiss();
-		}
-
 		internal static void CloseAll(Activity owner)
 		{
 			lock (Showing)
@@ -505,7 +493,6 @@ namespace Android.Widget
 {
 	public enum ToastLength
 	{
-		Short = 0,
 		Long = 1
 	}
 

@@ -18,11 +18,11 @@ namespace Android.Content
 	{
 		public const string InputMethodService = "input_method";
 
-		public virtual Resources Resources { get { return Resources.Shared; } }
+		public Resources Resources { get { return Resources.Shared; } }
 
-		public virtual PackageManager PackageManager { get { return PackageManager.Instance; } }
+		public PackageManager PackageManager { get { return PackageManager.Instance; } }
 
-		public virtual string PackageName { get { return Host.PackageName; } }
+		public string PackageName { get { return Host.PackageName; } }
 
 		public ContentResolver ContentResolver { get { return ContentResolver.Instance; } }
 
@@ -36,7 +36,7 @@ namespace Android.Content
 			return SharedPreferences.Open(name);
 		}
 
-		public virtual void StartActivity(Intent intent)
+		public void StartActivity(Intent intent)
 		{
 			ActivityStack.Start(intent, this as Activity, null, -1);
 		}
@@ -76,13 +76,7 @@ namespace Android.Content
 
 	public class ContextWrapper : Context
 	{
-		private class BaseImpl : Context
-		{
-		}
-
-		private static readonly Context Base = new BaseImpl();
-
-		public Context BaseContext { get { return Base; } }
+		public Context BaseContext { get { return this; } }
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -305,19 +299,8 @@ namespace Android.Content.PM
 	{
 		internal static readonly PackageManager Instance = new PackageManager();
 
-		public class NameNotFoundException : Java.Lang.Exception
-		{
-			public NameNotFoundException(string name) : base(name)
-			{
-			}
-		}
-
 		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
 		{
-			if (packageName != Host.PackageName)
-			{
-				throw new NameNotFoundException(packageName);
-			}
 			return new PackageInfo
 			{
 				VersionName = (string)Host.Manifest.Attribute(XName.Get("versionName", "http://schemas.android.com/apk/res/android"))
@@ -339,17 +322,10 @@ namespace Android.Content.Res
 		internal static readonly Resources Shared = new Resources();
 		private static Resources _system;
 
-		public class NotFoundException : Java.Lang.Exception
-		{
-			public NotFoundException(string message) : base(message)
-			{
-			}
-		}
-
 		private Resources()
 		{
 			Configuration = new Configuration { Locale = Java.Util.Locale.Default };
-			DisplayMetrics = new Android.Util.DisplayMetrics { WidthPixels = 720, HeightPixels = 1280 };
+			DisplayMetrics = new Android.Util.DisplayMetrics { WidthPixels = 720 };
 		}
 
 		public static Resources System { get { return _system ?? (_system = new Resources()); } }
@@ -360,7 +336,7 @@ namespace Android.Content.Res
 
 		public void UpdateConfiguration(Configuration config, Android.Util.DisplayMetrics metrics)
 		{
-			Configuration.Locale = config.Locale ?? Configuration.Locale;
+			Configuration.Locale = config.Locale;
 		}
 
 		public string GetString(int id)
@@ -370,29 +346,18 @@ namespace Android.Content.Res
 
 		public Android.Graphics.Color GetColor(int id)
 		{
-			return Host.Color("@color/" + Host.Name(id));
+			return Host.Color(id);
 		}
 
 		/// <summary>A drawable file NAME.9.png is a nine-patch.</summary>
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id)
 		{
-			return DrawableFile(id).EndsWith(".9.png") ? new Android.Graphics.Drawables.NinePatchDrawable() : new Android.Graphics.Drawables.Drawable();
+			return Host.ResourceFile("drawable", id).EndsWith(".9.png") ? new Android.Graphics.Drawables.NinePatchDrawable() : new Android.Graphics.Drawables.Drawable();
 		}
 
 		internal byte[] ReadDrawable(int id)
 		{
-			return File.ReadAllBytes(DrawableFile(id));
-		}
-
-		private static string DrawableFile(int id)
-		{
-			var name = Host.Name(id);
-			var file = name == null ? null : Host.ResourceFile("drawable", name);
-			if (file == null)
-			{
-				throw new NotFoundException(string.Format("Drawable resource ID #0x{0:x}", id));
-			}
-			return file;
+			return File.ReadAllBytes(Host.ResourceFile("drawable", id));
 		}
 	}
 }
@@ -408,10 +373,6 @@ namespace Android.Provider
 			/// <summary>The device's id is made at its first start and kept in data/android_id.</summary>
 			public static string GetString(Android.Content.ContentResolver resolver, string name)
 			{
-				if (name != AndroidId)
-				{
-					return null;
-				}
 				lock (resolver)
 				{
 					var file = Path.Combine(Host.DataDir, AndroidId);

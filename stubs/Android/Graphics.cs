@@ -23,11 +23,6 @@ namespace Android.Graphics
 
 		public static Color Red { get { return new Color(unchecked((int)0xffff0000)); } }
 		public static Color Blue { get { return new Color(unchecked((int)0xff0000ff)); } }
-
-		public override string ToString()
-		{
-			return "#" + _argb.ToString("x8");
-		}
 	}
 
 	public enum TypefaceStyle
@@ -53,7 +48,7 @@ namespace Android.Graphics
 
 	public sealed class Rect : Java.Lang.Object
 	{
-		public int Left, Top, Right, Bottom;
+		internal int Left, Right;
 
 		public int Width()
 		{
@@ -63,13 +58,6 @@ namespace Android.Graphics
 
 	public sealed class Bitmap : Java.Lang.Object
 	{
-		internal Bitmap(string format)
-		{
-			Format = format;
-		}
-
-		internal string Format { get; private set; }
-
 		public void Recycle()
 		{
 		}
@@ -78,13 +66,11 @@ namespace Android.Graphics
 	/// <summary>PNG, JPEG and GIF data give a bitmap; anything else gives null, as an undecodable image does.</summary>
 	public static class BitmapFactory
 	{
-		public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
+		private static readonly byte[][] Signatures = { new byte[] { 0x89, 0x50, 0x4e, 0x47 }, new byte[] { 0xff, 0xd8, 0xff }, new byte[] { 0x47, 0x49, 0x46, 0x38 } };
+
+		private static Bitmap Decode(byte[] data)
 		{
-			var head = data.Skip(offset).Take(System.Math.Min(length, 4)).ToArray();
-			return head.Take(4).SequenceEqual(new byte[] { 0x89, 0x50, 0x4e, 0x47 }) ? new Bitmap("png")
-				: head.Take(3).SequenceEqual(new byte[] { 0xff, 0xd8, 0xff }) ? new Bitmap("jpeg")
-				: head.Take(4).SequenceEqual(new byte[] { 0x47, 0x49, 0x46, 0x38 }) ? new Bitmap("gif")
-				: null;
+			return Signatures.Any(s => data.Take(s.Length).SequenceEqual(s)) ? new Bitmap() : null;
 		}
 
 		public static Bitmap DecodeStream(Stream stream)
@@ -92,14 +78,13 @@ namespace Android.Graphics
 			using (var memory = new MemoryStream())
 			{
 				stream.CopyTo(memory);
-				return DecodeByteArray(memory.ToArray(), 0, (int)memory.Length);
+				return Decode(memory.ToArray());
 			}
 		}
 
 		public static Bitmap DecodeResource(Resources res, int id)
 		{
-			var data = res.ReadDrawable(id);
-			return DecodeByteArray(data, 0, data.Length);
+			return Decode(res.ReadDrawable(id));
 		}
 	}
 }
@@ -108,16 +93,14 @@ namespace Android.Graphics.Drawables
 {
 	public class Drawable : Java.Lang.Object
 	{
-		private Rect _bounds = new Rect();
-
-		public Rect Bounds { get { return _bounds; } }
+		public Rect Bounds { get; private set; } = new Rect();
 
 		public void SetBounds(int left, int top, int right, int bottom)
 		{
-			_bounds = new Rect { Left = left, Top = top, Right = right, Bottom = bottom };
+			Bounds = new Rect { Left = left, Right = right };
 		}
 
-		public virtual void Draw(Canvas canvas) { }
+		public void Draw(Canvas canvas) { }
 	}
 
 	public class NinePatchDrawable : Drawable
@@ -132,11 +115,7 @@ namespace Android.Text
 		ExclusiveExclusive = 33
 	}
 
-	public interface ISpanned : ICharSequence
-	{
-	}
-
-	public class SpannableString : Java.Lang.Object, ISpanned
+	public class SpannableString : Java.Lang.Object, ICharSequence
 	{
 		private readonly string _text;
 
@@ -150,7 +129,7 @@ namespace Android.Text
 		{
 			if (start < 0 || end > _text.Length || start > end)
 			{
-				throw new IndexOutOfBoundsException(string.Format("setSpan ({0} ... {1}) ends beyond length {2}", start, end, _text.Length));
+				throw new Java.Lang.Exception(string.Format("setSpan ({0} ... {1}) ends beyond length {2}", start, end, _text.Length));
 			}
 		}
 
@@ -163,7 +142,7 @@ namespace Android.Text
 	/// <summary>The text of the HTML: line breaks kept, other tags dropped, entities decoded.</summary>
 	public static class Html
 	{
-		public static ISpanned FromHtml(string source)
+		public static ICharSequence FromHtml(string source)
 		{
 			var text = Regex.Replace(source, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase);
 			return new SpannableString(WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", "")));

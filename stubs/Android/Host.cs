@@ -55,8 +55,7 @@ namespace Android.Runtime
 			{
 				if (_manifest == null)
 				{
-					var path = Path.Combine(AppDir, "Properties", "AndroidManifest.xml");
-					_manifest = File.Exists(path) ? XElement.Load(path) : new XElement("manifest");
+					_manifest = XElement.Load(Path.Combine(AppDir, "Properties", "AndroidManifest.xml"));
 				}
 				return _manifest;
 			}
@@ -64,32 +63,20 @@ namespace Android.Runtime
 
 		public static string PackageName
 		{
-			get { return (string)Manifest.Attribute("package") ?? (Assembly.GetEntryAssembly() ?? typeof(Host).Assembly).GetName().Name; }
+			get { return (string)Manifest.Attribute("package"); }
 		}
 
-		/// <summary>The file of a resource, e.g. ("layout", "main") -> Resources/layout/main.xml, any case.</summary>
-		public static string ResourceFile(string folder, string name)
-		{
-			var root = Path.Combine(AppDir, "Resources");
-			if (!Directory.Exists(root))
-			{
-				return null;
-			}
-			return Directory.GetDirectories(root)
-				.Where(d => Path.GetFileName(d).Split('-')[0] == folder)
-				.SelectMany(Directory.GetFiles)
-				.FirstOrDefault(f => string.Equals(Path.GetFileName(f).Split('.')[0], name, StringComparison.OrdinalIgnoreCase));
-		}
-
-		public static XElement LoadXml(string folder, int id)
+		/// <summary>The file of a resource, e.g. ("layout", id of main) -> Resources/layout/main.xml, any case.</summary>
+		public static string ResourceFile(string folder, int id)
 		{
 			var name = Name(id);
-			var file = name == null ? null : ResourceFile(folder, name);
+			var file = name == null ? null : Directory.GetFiles(Path.Combine(AppDir, "Resources", folder))
+				.FirstOrDefault(f => string.Equals(Path.GetFileName(f).Split('.')[0], name, StringComparison.OrdinalIgnoreCase));
 			if (file == null)
 			{
-				throw new Android.Content.Res.Resources.NotFoundException(string.Format("Resource ID #0x{0:x} ({1})", id, folder));
+				throw new Java.Lang.Exception(string.Format("{0} resource ID #0x{1:x}", folder, id));
 			}
-			return XElement.Load(file);
+			return file;
 		}
 
 		#region Resource ids from the app's designer class
@@ -103,9 +90,8 @@ namespace Android.Runtime
 			{
 				var ids = new Dictionary<string, Dictionary<string, int>>();
 				var names = new Dictionary<int, string>();
-				var designer = App == null ? null : App.GetCustomAttributes<ResourceDesignerAttribute>().First(r => r.IsApplication);
-				var type = designer == null ? null : App.GetType(designer.FullName);
-				foreach (var nested in type == null ? new Type[0] : type.GetNestedTypes())
+				var designer = App.GetCustomAttributes<ResourceDesignerAttribute>().First(r => r.IsApplication);
+				foreach (var nested in App.GetType(designer.FullName).GetNestedTypes())
 				{
 					var kind = nested.Name.ToLowerInvariant();
 					var map = ids[kind] = new Dictionary<string, int>();
@@ -126,7 +112,7 @@ namespace Android.Runtime
 			LoadIds();
 			Dictionary<string, int> map;
 			int id;
-			return _ids.TryGetValue(kind, out map) && map.TryGetValue(name.Replace('.', '_'), out id) ? id : 0;
+			return _ids.TryGetValue(kind, out map) && map.TryGetValue(name, out id) ? id : 0;
 		}
 
 		public static string Name(int id)
@@ -159,10 +145,7 @@ namespace Android.Runtime
 				{
 					_valuesLanguage = language;
 					_values = new Dictionary<string, XElement>();
-					var root = Path.Combine(AppDir, "Resources");
-					var folders = Directory.Exists(root)
-						? new[] { "values", "values-" + language }.Select(f => Path.Combine(root, f)).Where(Directory.Exists)
-						: Enumerable.Empty<string>();
+					var folders = new[] { "values", "values-" + language }.Select(f => Path.Combine(AppDir, "Resources", f)).Where(Directory.Exists);
 					foreach (var element in folders.SelectMany(f => Directory.GetFiles(f, "*.xml")).SelectMany(f => XElement.Load(f).Elements()))
 					{
 						_values[element.Name.LocalName + "/" + (string)element.Attribute("name")] = element;
@@ -173,15 +156,20 @@ namespace Android.Runtime
 			}
 		}
 
-		public static string String(int id)
+		private static XElement Value(string kind, int id)
 		{
 			var name = Name(id);
-			var element = name == null ? null : Value("string", name);
+			var element = name == null ? null : Value(kind, name);
 			if (element == null)
 			{
-				throw new Android.Content.Res.Resources.NotFoundException(string.Format("String resource ID #0x{0:x}", id));
+				throw new Java.Lang.Exception(string.Format("{0} resource ID #0x{1:x}", kind, id));
 			}
-			return Unescape(element.Value);
+			return element;
+		}
+
+		public static string String(int id)
+		{
+			return Unescape(Value("string", id).Value);
 		}
 
 		/// <summary>An attribute's text: "@string/x" is looked up, anything else is literal.</summary>
@@ -195,34 +183,15 @@ namespace Android.Runtime
 			return value;
 		}
 
-		public static Android.Graphics.Color Color(string value)
+		/// <summary>A colour resource, written #AARRGGBB.</summary>
+		public static Android.Graphics.Color Color(int id)
 		{
-			while (value != null && value.StartsWith("@color/"))
-			{
-				var element = Value("color", value.Substring(7));
-				value = element == null ? null : element.Value.Trim();
-			}
-			if (value == null || !value.StartsWith("#"))
-			{
-				throw new Android.Content.Res.Resources.NotFoundException("Color " + value);
-			}
-			var hex = value.Substring(1);
-			if (hex.Length <= 4)
-			{
-				hex = string.Concat(hex.Select(c => new string(c, 2)));
-			}
-			var argb = Convert.ToUInt32(hex, 16);
-			return new Android.Graphics.Color((int)(hex.Length == 6 ? argb | 0xff000000 : argb));
+			return new Android.Graphics.Color((int)Convert.ToUInt32(Value("color", id).Value.Trim().TrimStart('#'), 16));
 		}
 
 		private static string Unescape(string text)
 		{
-			text = text.Trim();
-			if (text.Length > 1 && text.StartsWith("\"") && text.EndsWith("\""))
-			{
-				text = text.Substring(1, text.Length - 2);
-			}
-			return text.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\@", "@").Replace("\\?", "?");
+			return text.Trim().Replace("\\n", "\n");
 		}
 		#endregion
 
@@ -231,7 +200,6 @@ namespace Android.Runtime
 		{
 			public long Due;
 			public object Owner;
-			public Delegate Key;
 			public Action Run;
 		}
 
@@ -259,22 +227,22 @@ namespace Android.Runtime
 			}
 		}
 
-		public static void Post(Action run, long delayMillis = 0, object owner = null, Delegate key = null)
+		public static void Post(Action run, long delayMillis = 0, object owner = null)
 		{
 			lock (Queue)
 			{
-				var message = new Message { Due = Now + Math.Max(0, delayMillis), Owner = owner, Key = key ?? run, Run = run };
+				var message = new Message { Due = Now + Math.Max(0, delayMillis), Owner = owner, Run = run };
 				// Kept in order of time, and posts for the same time in the order they came.
 				var index = Queue.FindIndex(m => m.Due > message.Due);
 				Queue.Insert(index < 0 ? Queue.Count : index, message);
 			}
 		}
 
-		public static void RemoveCallbacks(object owner, Delegate key)
+		public static void RemoveCallbacks(object owner, Action run)
 		{
 			lock (Queue)
 			{
-				Queue.RemoveAll(m => m.Owner == owner && Equals(m.Key, key));
+				Queue.RemoveAll(m => m.Owner == owner && Equals(m.Run, run));
 			}
 		}
 
@@ -313,10 +281,8 @@ namespace Android.Runtime
 			}
 			catch (System.Exception e)
 			{
-				if (!AndroidEnvironment.Raise(e))
-				{
-					Crash = e;
-				}
+				AndroidEnvironment.Raise(e);
+				Crash = e;
 			}
 		}
 		#endregion

@@ -18,16 +18,16 @@ namespace Android.App
 {
 	public static class HostShell
 	{
-		public const string Help = "commands (ID/N is the N-th child of ID): screen | type ID TEXT | click ID | touch ID | item LIST_ID N | scroll LIST_ID | menu ITEM_ID | page N | pick CONTAINER_ID N | back | up | net on|off | scan TEXT | wait MS | quit";
+		private const string Help = "commands (ID/N is the N-th child of ID): screen | type ID TEXT | click ID | touch ID | item LIST_ID N | scroll LIST_ID | menu ITEM_ID | page N | pick CONTAINER_ID N | back | up | net on|off | scan TEXT | wait MS | quit";
 
 		/// <summary>What the camera sees: set by `scan TEXT`, read by the barcode scanner stand-in.</summary>
 		public static string ScanText { get; set; }
 
 		/// <summary>The app is quiet when nothing has run for this long and no progress indicator shows.</summary>
-		public static int QuietMillis { get; set; } = 150;
+		private const int QuietMillis = 150;
 
 		/// <summary>The longest a command waits for the app to become quiet.</summary>
-		public static int MaxWaitMillis { get; set; } = 5000;
+		private const int MaxWaitMillis = 5000;
 
 		private static bool Running
 		{
@@ -99,7 +99,7 @@ namespace Android.App
 					}
 					else if (dialog.Cancelable)
 					{
-						dialog.Cancel();
+						dialog.Dismiss();
 					}
 					return null;
 				case "up":
@@ -291,8 +291,7 @@ namespace Android.App
 			}
 			else
 			{
-				var actionBar = top is Android.Support.V7.App.AppCompatActivity ? ((Android.Support.V7.App.AppCompatActivity)top).SupportActionBar : null;
-				output.WriteLine("== {0}: {1}{2}", top.GetType().Name, top.Title, actionBar != null && actionBar.HomeAsUp ? " [up]" : "");
+				output.WriteLine("== {0}: {1}", top.GetType().Name, top.Title);
 				Print(output, top.Window.Decor, 1);
 				var menu = top.OptionsMenu;
 				if (menu != null && menu.Items.Count > 0)
@@ -336,7 +335,7 @@ namespace Android.App
 			var text = view as TextView;
 			var list = view as ListView;
 			var pager = view as ViewPager;
-			if (named || (text != null && text.Text.Length > 0) || list != null || pager != null || view is PagerTitleStrip || view is NumberPicker)
+			if (named || (text != null && text.Text.Length > 0) || view is NumberPicker)
 			{
 				output.WriteLine(new string(' ', depth * 2) + Describe(view));
 				depth++;
@@ -385,7 +384,7 @@ namespace Android.App
 					parts.Add("(right-aligned)");
 				}
 			}
-			var check = view as CompoundButton;
+			var check = view as CheckBox;
 			if (check != null)
 			{
 				parts.Add(check.Checked ? "[x]" : "[ ]");
@@ -418,10 +417,6 @@ namespace Android.App
 			if (!view.Enabled)
 			{
 				parts.Add("(disabled)");
-			}
-			if (view.IsFocused)
-			{
-				parts.Add("(focus)");
 			}
 			return string.Join(" ", parts);
 		}

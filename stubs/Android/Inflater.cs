@@ -58,7 +58,7 @@ namespace Android.Views
 		/// <summary>Returns the root when the views were added to it, else the new view.</summary>
 		public View Inflate(int resource, ViewGroup root, bool attachToRoot)
 		{
-			var view = Create(Host.LoadXml("layout", resource));
+			var view = Create(XElement.Load(Host.ResourceFile("layout", resource)));
 			if (root != null && attachToRoot)
 			{
 				root.AddView(view);
@@ -74,7 +74,7 @@ namespace Android.Views
 			var ctor = Find(name)?.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
 			if (ctor == null)
 			{
-				throw new InflateException("Binary XML file: Error inflating class " + name);
+				throw new Java.Lang.Exception("Binary XML file: Error inflating class " + name);
 			}
 			View view;
 			try

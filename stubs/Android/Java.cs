@@ -12,22 +12,7 @@ namespace Java.Lang
 
 	public class Object : Android.Runtime.IJavaObject
 	{
-		public Object()
-		{
-		}
-
-		public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
-		{
-		}
-
-		public IntPtr Handle { get { return IntPtr.Zero; } }
-
 		public void Dispose()
-		{
-			Dispose(true);
-		}
-
-		protected virtual void Dispose(bool disposing)
 		{
 		}
 
@@ -66,27 +51,6 @@ namespace Java.Lang
 		}
 	}
 
-	public class IndexOutOfBoundsException : Exception
-	{
-		public IndexOutOfBoundsException(string message) : base(message)
-		{
-		}
-	}
-
-	public class IllegalStateException : Exception
-	{
-		public IllegalStateException(string message) : base(message)
-		{
-		}
-	}
-
-	public class NoSuchFieldException : Exception
-	{
-		public NoSuchFieldException(string message) : base(message)
-		{
-		}
-	}
-
 	/// <summary>A Java class, looked at through .NET reflection.</summary>
 	public sealed class Class : Object
 	{
@@ -107,7 +71,7 @@ namespace Java.Lang
 			var field = _type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly);
 			if (field == null)
 			{
-				throw new NoSuchFieldException(name);
+				throw new Exception("No field " + name);
 			}
 			return new Reflect.Field(field);
 		}
@@ -160,7 +124,6 @@ namespace Android.Runtime
 {
 	public interface IJavaObject : IDisposable
 	{
-		IntPtr Handle { get; }
 	}
 
 	public enum JniHandleOwnership
@@ -171,16 +134,9 @@ namespace Android.Runtime
 	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
 	public sealed class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute(string name)
-		{
-			Name = name;
-		}
-
-		public RegisterAttribute(string name, string signature, string connector) : this(name)
+		public RegisterAttribute(string name, string signature, string connector)
 		{
 		}
-
-		public string Name { get; private set; }
 	}
 
 	/// <summary>Names the app's generated Resource class; the host maps resources through it.</summary>
@@ -212,23 +168,16 @@ namespace Android.Runtime
 		}
 
 		public System.Exception Exception { get; private set; }
-		public bool Handled { get; set; }
 	}
 
 	public static class AndroidEnvironment
 	{
-		/// <summary>Raised for an exception that escapes code run by the main looper; unhandled, the app dies.</summary>
+		/// <summary>Raised for an exception that escapes code run by the main looper; then the app dies.</summary>
 		public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-		internal static bool Raise(System.Exception e)
+		internal static void Raise(System.Exception e)
 		{
-			var args = new RaiseThrowableEventArgs(e);
-			var handler = UnhandledExceptionRaiser;
-			if (handler != null)
-			{
-				handler(null, args);
-			}
-			return args.Handled;
+			UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(e));
 		}
 	}
 }

@@ -17,11 +17,6 @@ namespace Android.OS
 			object value;
 			return Values.TryGetValue(key, out value) ? value as string : null;
 		}
-
-		public void PutString(string key, string value)
-		{
-			Values[key] = value;
-		}
 	}
 
 	/// <summary>Posts onto the one main looper, from any thread.</summary>
@@ -93,7 +88,6 @@ namespace Android.Util
 	public class DisplayMetrics : Java.Lang.Object
 	{
 		public int WidthPixels { get; set; }
-		public int HeightPixels { get; set; }
 	}
 }
 

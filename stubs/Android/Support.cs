@@ -20,7 +20,7 @@ namespace Android.Support.V4.App
 		internal ViewGroup Container;
 		internal bool MenuVisible = true;
 
-		public FragmentActivity Activity { get; internal set; }
+		public Android.Support.V7.App.AppCompatActivity Activity { get; internal set; }
 		public Android.Views.View View { get; private set; }
 		public bool HasOptionsMenu { get; set; }
 
@@ -103,11 +103,11 @@ namespace Android.Support.V4.App
 
 	public class FragmentManager : Java.Lang.Object
 	{
-		private readonly FragmentActivity _activity;
+		private readonly Android.Support.V7.App.AppCompatActivity _activity;
 		internal readonly Dictionary<string, Fragment> Added = new Dictionary<string, Fragment>();
 		internal readonly List<Fragment> Attached = new List<Fragment>();
 
-		internal FragmentManager(FragmentActivity activity)
+		internal FragmentManager(Android.Support.V7.App.AppCompatActivity activity)
 		{
 			_activity = activity;
 		}
@@ -124,30 +124,6 @@ namespace Android.Support.V4.App
 		{
 			Attached.Remove(fragment);
 			fragment.MoveTo(0);
-		}
-	}
-
-	public class FragmentActivity : Android.App.Activity
-	{
-		private FragmentManager _fragments;
-
-		public FragmentManager SupportFragmentManager
-		{
-			get { return _fragments ?? (_fragments = new FragmentManager(this)); }
-		}
-
-		internal override void MoveFragments(int state)
-		{
-			foreach (var fragment in SupportFragmentManager.Attached.ToList())
-			{
-				fragment.MoveTo(state);
-			}
-		}
-
-		internal override bool SelectMenuItem(IMenuItem item)
-		{
-			return base.SelectMenuItem(item)
-				|| SupportFragmentManager.Attached.ToList().Any(f => f.HasOptionsMenu && f.MenuVisible && f.OnOptionsItemSelected(item));
 		}
 	}
 
@@ -202,15 +178,8 @@ namespace Android.Support.V4.View
 	{
 		public abstract int Count { get; }
 
-		public virtual Java.Lang.Object InstantiateItem(Android.Views.View container, int position)
-		{
-			throw new Java.Lang.Exception("Required method instantiateItem was not overridden");
-		}
-
-		public virtual void DestroyItem(Android.Views.View container, int position, Java.Lang.Object @object)
-		{
-			throw new Java.Lang.Exception("Required method destroyItem was not overridden");
-		}
+		public abstract Java.Lang.Object InstantiateItem(Android.Views.View container, int position);
+		public abstract void DestroyItem(Android.Views.View container, int position, Java.Lang.Object @object);
 
 		public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
 
@@ -266,16 +235,7 @@ namespace Android.Support.V4.View
 			get { return _adapter; }
 			set
 			{
-				if (_adapter != null)
-				{
-					foreach (var item in Items.ToList())
-					{
-						_adapter.DestroyItem(this, item.Key, item.Value);
-					}
-				}
-				Items.Clear();
 				_adapter = value;
-				_current = 0;
 				_dirty = true;
 			}
 		}
@@ -368,11 +328,8 @@ namespace Android.Support.V7.App
 			_activity = activity;
 		}
 
-		internal bool HomeAsUp { get; private set; }
-
 		public string Title
 		{
-			get { return _activity.Title; }
 			set { _activity.Title = value; }
 		}
 
@@ -382,13 +339,33 @@ namespace Android.Support.V7.App
 
 		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
 		{
-			HomeAsUp = showHomeAsUp;
 		}
 	}
 
-	public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
+	public class AppCompatActivity : Android.App.Activity
 	{
 		private ActionBar _actionBar;
+		private Android.Support.V4.App.FragmentManager _fragments;
+
+		public Android.Support.V4.App.FragmentManager SupportFragmentManager
+		{
+			get { return _fragments ?? (_fragments = new Android.Support.V4.App.FragmentManager(this)); }
+		}
+
+		internal override void MoveFragments(int state)
+		{
+			foreach (var fragment in SupportFragmentManager.Attached.ToList())
+			{
+				fragment.MoveTo(state);
+			}
+		}
+
+		/// <summary>The activity first, then the fragments that show their menu.</summary>
+		internal override bool SelectMenuItem(IMenuItem item)
+		{
+			return base.SelectMenuItem(item)
+				|| SupportFragmentManager.Attached.ToList().Any(f => f.HasOptionsMenu && f.MenuVisible && f.OnOptionsItemSelected(item));
+		}
 
 		public ActionBar SupportActionBar
 		{

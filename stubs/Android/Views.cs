@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;
@@ -49,13 +50,6 @@ namespace Android.Views
 	{
 		Down = 0,
 		Up = 1
-	}
-
-	public class InflateException : Java.Lang.Exception
-	{
-		public InflateException(string message) : base(message)
-		{
-		}
 	}
 
 	public sealed class MotionEvent : Java.Lang.Object
@@ -124,13 +118,11 @@ namespace Android.Views
 
 		public class TouchEventArgs : EventArgs
 		{
-			public TouchEventArgs(bool handled, MotionEvent e)
+			public TouchEventArgs(MotionEvent e)
 			{
-				Handled = handled;
 				Event = e;
 			}
 
-			public bool Handled { get; set; }
 			public MotionEvent Event { get; private set; }
 		}
 
@@ -159,11 +151,11 @@ namespace Android.Views
 		{
 			public EventHandler<TouchEventArgs> Handler;
 
+			/// <summary>A Touch handler always takes the event.</summary>
 			public bool OnTouch(View v, MotionEvent e)
 			{
-				var args = new TouchEventArgs(true, e);
-				Handler?.Invoke(v, args);
-				return args.Handled;
+				Handler?.Invoke(v, new TouchEventArgs(e));
+				return true;
 			}
 		}
 
@@ -268,7 +260,6 @@ namespace Android.Views
 		public void SetOnClickListener(IOnClickListener l)
 		{
 			_onClick = l;
-			Clickable |= l != null;
 		}
 
 		public void SetOnTouchListener(IOnTouchListener l)
@@ -305,7 +296,7 @@ namespace Android.Views
 
 		public bool Post(Action action)
 		{
-			Host.Post(action, 0, this);
+			Host.Post(action);
 			return true;
 		}
 
@@ -514,7 +505,7 @@ namespace Android.Views
 		public readonly List<MenuItem> Items = new List<MenuItem>();
 	}
 
-	/// <summary>Adds the items of Resources/menu/NAME.xml, those in groups too, except hidden ones.</summary>
+	/// <summary>Adds the items of Resources/menu/NAME.xml.</summary>
 	public class MenuInflater : Java.Lang.Object
 	{
 		public MenuInflater(Context context)
@@ -523,13 +514,10 @@ namespace Android.Views
 
 		public void Inflate(int menuRes, IMenu menu)
 		{
-			foreach (var item in Host.LoadXml("menu", menuRes).Descendants("item"))
+			foreach (var item in XElement.Load(Host.ResourceFile("menu", menuRes)).Elements("item"))
 			{
 				var attrs = new AttributeSet(item);
-				if (attrs["visible"] != "false")
-				{
-					((Menu)menu).Items.Add(new MenuItem { ItemId = Host.Ref(attrs["id"]), Title = Host.Text(attrs["title"]) });
-				}
+				((Menu)menu).Items.Add(new MenuItem { ItemId = Host.Ref(attrs["id"]), Title = Host.Text(attrs["title"]) });
 			}
 		}
 	}

@@ -51,8 +51,6 @@ namespace Android.Widget
 		private string _text = "";
 		private readonly Drawable _drawableRight;
 
-		public TextView(Context context) : base(context) { }
-
 		public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 			var a = attrs as AttributeSet;
@@ -87,7 +85,6 @@ namespace Android.Widget
 
 		public ICharSequence TextFormatted
 		{
-			get { return new Java.Lang.String(_text); }
 			set { Text = value == null ? null : value.ToString(); }
 		}
 
@@ -95,13 +92,11 @@ namespace Android.Widget
 
 		public ICharSequence HintFormatted
 		{
-			get { return Hint == null ? null : new Java.Lang.String(Hint); }
 			set { Hint = value == null ? null : value.ToString(); }
 		}
 
 		public float TextSize { get; set; }
 		public GravityFlags Gravity { get; set; }
-		internal Color? TextColor { get; private set; }
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 
@@ -112,10 +107,7 @@ namespace Android.Widget
 
 		public void SetTypeface(Typeface tf, TypefaceStyle style) { }
 
-		public void SetTextColor(Color color)
-		{
-			TextColor = color;
-		}
+		public void SetTextColor(Color color) { }
 
 		public void SetTextAppearance(Context context, int resId) { }
 
@@ -145,13 +137,9 @@ namespace Android.Widget
 		public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
-	public class CompoundButton : Button
+	public class CheckBox : Button
 	{
-		public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-			var a = attrs as AttributeSet;
-			Checked = a != null && a["checked"] == "true";
-		}
+		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public bool Checked { get; set; }
 
@@ -162,18 +150,9 @@ namespace Android.Widget
 		}
 	}
 
-	public class CheckBox : CompoundButton
-	{
-		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
-
 	public class ImageView : View
 	{
-		public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
-		{
-			var a = attrs as AttributeSet;
-			HasImage = a != null && a["src"] != null;
-		}
+		public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public enum ScaleType
 		{
@@ -284,11 +263,7 @@ namespace Android.Widget
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
 			var view = convertView ?? LayoutInflater.From(Context).Inflate(_resource, parent, false);
-			var text = _textViewResourceId == 0 ? view as TextView : view.FindViewById<TextView>(_textViewResourceId);
-			if (text == null)
-			{
-				throw new IllegalStateException("ArrayAdapter requires the resource ID to be a TextView");
-			}
+			var text = _textViewResourceId == 0 ? (TextView)view : view.FindViewById<TextView>(_textViewResourceId);
 			text.Text = GetItem(position).ToString();
 			return view;
 		}
@@ -378,17 +353,8 @@ namespace Android.Widget
 			get { return _adapter; }
 			set
 			{
-				if (_adapter != null)
-				{
-					_adapter.Changed -= MarkDirty;
-				}
 				_adapter = value;
-				if (_adapter != null)
-				{
-					_adapter.Changed += MarkDirty;
-				}
-				RemoveAllViews();
-				FirstVisible = 0;
+				_adapter.Changed += MarkDirty;
 				MarkDirty();
 			}
 		}

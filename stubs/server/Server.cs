@@ -65,6 +65,9 @@ namespace WalletServer
 		/// <summary>Every line printed on stdout, oldest first.</summary>
 		public List<string> Printed { get; } = new List<string>();
 
+		/// <summary>The server's clock, which answers get_time.</summary>
+		public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
+
 		public void Start(int port)
 		{
 			_listener = new HttpListener();
@@ -148,7 +151,7 @@ namespace WalletServer
 				case "user_captcha_image":
 					return _captchas.ContainsKey(f["sid"] ?? "") ? Png(80, 30) : null;
 				case "user_get_time":
-					return DateTime.UtcNow.ToString("M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture) + ", UTC";
+					return Clock().ToString("M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture) + ", UTC";
 				case "common_get_countries":
 					return Countries;
 				case "user_register":
