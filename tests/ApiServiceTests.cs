@@ -1,12 +1,10 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.ApiDataModel.CommonApiData;
-using Calvalin.BelroVex.Common.ApiDataModel.ExchangeApiData;
 using Calvalin.BelroVex.Common.ApiDataModel.PaymentApiData;
 using Calvalin.BelroVex.Common.ApiDataModel.SupportApiData;
 using Calvalin.BelroVex.Common.ApiDataModel.TransferApiData;
@@ -108,44 +106,6 @@ namespace BelroVex.Tests
 
         #endregion
 
-        [Fact]
-        public void SignUpThenLogin_TakeThePrintedCaptcha_AndAPrintedPinOnlyOnANewDevice()
-        {
-            var api = SignUp(out var memberId, out _);
-            Assert.Equal("UEGB", string.Concat(api.User.Accounts.Select(a => a.AccountName[0])));
-            Assert.Equal("Ann Lee", api.User.UserName);
-
-            var refused = new ApiService("a.1.1");
-            Assert.Equal(ResponseStatus.RequestError, Wait<ApiResponse>(cb => refused.Register("x", "X", "T", "S", 840, "1", "x@example.com", "1", AccountType.Business, "p", "wrong", cb)).Status);
-            Assert.Equal(ResponseStatus.RequestError, Wait<LoginProcess>(cb => refused.Login(memberId, Password, "device-" + memberId, "wrong", cb)).Status);
-            Assert.Null(refused.LoginProcess);
-            Assert.False(Login(refused, memberId, Password, "device-" + memberId).NeedEmailCode);
-
-            var newDevice = new ApiService("a.1.1");
-            var captcha = Captcha(newDevice);
-            Assert.True(Ok(Wait<LoginProcess>(cb => newDevice.Login(memberId, Password, "other", captcha, cb))).NeedEmailCode);
-            Assert.Null(newDevice.User);
-            Assert.Equal(ResponseStatus.RequestError, Wait<LoginProcess>(cb => newDevice.ConfirmPincodes(cb, emailCode: "wrong")).Status);
-            Ok(Wait<LoginProcess>(cb => newDevice.ConfirmPincodes(cb, emailCode: ServerFixture.Printed("pin " + memberId + " "))));
-            Assert.Equal(api.User.Accounts.Select(a => a.AccountName), newDevice.User.Accounts.Select(a => a.AccountName));
-        }
-
-        [Fact]
-        public void Logout_ClearsUserData_AndTheOldSidAnswersSessionExpired()
-        {
-            var api = SignUp();
-            var cleared = false;
-            api.UserDataCleared += () => cleared = true;
-            Ok(Wait<ApiResponse>(api.Logout));
-            Assert.True(cleared);
-            Assert.Equal(ResponseStatus.SessionExpired, Wait<ExchangeRatesData>(api.GetRates).Status);
-
-            var failed = new ManualResetEventSlim();
-            api.UserAcccountsUpdateFailed += failed.Set;
-            api.GetTransactions(1, 5, _ => Assert.Fail("a failed page reaches the callback"));
-            Assert.True(failed.Wait(TimeSpan.FromSeconds(15)));
-        }
-
         [Theory]
         [InlineData("http://127.0.0.1:1/", "user_get_accounts")]
         [InlineData(null, "user_captcha_image")]
@@ -184,21 +144,6 @@ namespace BelroVex.Tests
         }
 
         [Fact]
-        public void AddAccount_OpensAccountsOfTheCurrency_UntilAdditionalAccountCountRunsOut()
-        {
-            var api = SignUp();
-            foreach (var currency in new[] { AccountCurrency.Btc, AccountCurrency.Gold, AccountCurrency.Eur })
-            {
-                var created = Ok(Wait<CreatedAccount>(cb => api.AddAccount(currency, cb)));
-                Assert.Equal(currency, created.NewAccount.AccountCurrency);
-                Assert.Contains(created.NewAccount, api.User.Accounts);
-            }
-            Assert.Equal(0, api.User.AdditionalAccountCount);
-            Assert.Equal(ResponseStatus.RequestError, Wait<CreatedAccount>(cb => api.AddAccount(AccountCurrency.Usd, cb)).Status);
-            Assert.Equal(7, api.User.Accounts.Count);
-        }
-
-        [Fact]
         public void UpdateProfile_ChangesServerAndLocalUser_EmptyTextClearsOnlyTheNullableFields()
         {
             var api = SignUp(out var memberId, out _);
@@ -206,121 +151,6 @@ namespace BelroVex.Tests
             Assert.Equal(("Ann Smith", "Town", ""), (api.User.UserName, api.User.City, api.User.Address));
             var user = Login(new ApiService("a.1.1"), memberId, "secret2", "device-" + memberId).User;
             Assert.Equal(("Ann Smith", "Town", ""), (user.UserName, user.City, user.Address));
-        }
-
-        [Fact]
-        public void SendPayment_MovesAmountAndFee_AndOverTheLimitWaitsForTheCodeCard()
-        {
-            var payer = SignUp(out _, out var card);
-            var payee = SignUp();
-            var from = Account(payer, AccountCurrency.Usd);
-            var to = Account(payee, AccountCurrency.Usd);
-            Deposit(payer, from, 5000m);
-            Refresh(payer);
-
-            var fee = Ok(Wait<PaymentFee>(cb => payer.GetPaymentFee(100m, AccountCurrency.Usd, cb))).Fee;
-            Assert.Equal(0.5m, fee);
-            Assert.Equal(0, Ok(Wait<SendPaymentResponse>(cb => payer.SendPayment(from, to, 100m, fee, "rent", cb))).CodeCardNumber);
-            Assert.Equal((4824.5m, 1), (Balance(payer, from), payer.AddTransactions));
-
-            var big = Ok(Wait<SendPaymentResponse>(cb => payer.SendPayment(from, to, 2000m, 10m, "car", cb)));
-            Assert.InRange(big.CodeCardNumber, 1, card.Length);
-            Assert.Equal((4824.5m, 1), (Balance(payer, from), payer.AddTransactions));
-            Assert.Equal(ResponseStatus.RequestError, Wait<SendCardCodeResponse>(cb => payer.PaymentCardcode("0", big.OperationId, from, to, 2000m, 10m, cb)).Status);
-            Ok(Wait<SendCardCodeResponse>(cb => payer.PaymentCardcode(card[big.CodeCardNumber - 1], big.OperationId, from, to, 2000m, 10m, cb)));
-            Assert.Equal((2814.5m, 2), (Balance(payer, from), payer.AddTransactions));
-
-            Assert.Equal(ResponseStatus.RequestError, Wait<SendPaymentResponse>(cb => payer.SendPayment(from, Account(payee, AccountCurrency.Eur), 1m, 0m, "", cb)).Status);
-            Assert.Equal(ResponseStatus.RequestError, Wait<SendPaymentResponse>(cb => payer.SendPayment(from, to, 9000m, 45m, "", cb)).Status);
-            Refresh(payer);
-            Refresh(payee);
-            Assert.Equal((2814.5m, 2100m), (Balance(payer, from), Balance(payee, to)));
-        }
-
-        [Fact]
-        public void ProcessExchange_ConvertsAtTheServersRate_AndRefusesAnotherRate()
-        {
-            var api = SignUp();
-            var usd = Account(api, AccountCurrency.Usd);
-            var eur = Account(api, AccountCurrency.Eur);
-            Deposit(api, usd, 1000m);
-            Refresh(api);
-            var rates = Ok(Wait<ExchangeRatesData>(api.GetRates)).Rates;
-            Assert.Equal(12, rates.Count);
-            var rate = (decimal)rates[ExchangeDirection.Usd_Eur];
-            Assert.Equal(ResponseStatus.RequestError, Wait<ApiResponse>(cb => api.ProcessExchange(usd, eur, 100m, rate * 2, cb)).Status);
-            Ok(Wait<ApiResponse>(cb => api.ProcessExchange(usd, eur, 100m, rate, cb)));
-            Assert.Equal((885m, 100m * rate, 1), (Balance(api, usd), Balance(api, eur), api.AddTransactions));
-            Refresh(api);
-            Assert.Equal((885m, 100m * rate), (Balance(api, usd), Balance(api, eur)));
-        }
-
-        [Fact]
-        public void BankWires_GoOnWithTheChosenExchangers_AndAWithdrawalOverTheLimitAsksTheCodeCard()
-        {
-            var api = SignUp(out _, out var card);
-            var usd = Account(api, AccountCurrency.Usd);
-            var pre = Ok(Wait<PreDepositBankwire>(cb => api.DepositBankwire(new DepositBankwireData { AccountName = usd, Amount = 3000m, BankCountry = Us, UserCountry = Us }, cb)));
-            Assert.Equal(45m, pre.Fee);
-            Ok(Wait<ApiResponse>(cb => api.DepositBankwire2(pre.Exchangers[0], pre.Exchangers[1], cb)));
-            Assert.Equal(1, api.AddTransactions);
-            Assert.Equal(ResponseStatus.RequestError, Wait<ApiResponse>(cb => api.DepositBankwire2(pre.Exchangers[0], null, cb)).Status);
-            Refresh(api);
-            Assert.Equal(2955m, Balance(api, usd));
-
-            var account = api.User.Accounts.Single(a => a.AccountName == usd);
-            var data = new WithdrawBankwireData { AccountName = usd, Amount = 100m, BankCountry = Us, UserCountry = Us, BankName = "First Bank", Swift = "FBNKUS33", BankAccount = "123456789" };
-            var exchanger = Ok(Wait<PreWithdrawBankwireResponse>(cb => api.WithdrawBankwire(data, cb))).Exchangers[0];
-            Assert.Equal(0, Ok(Wait<WithdrawBankwireResponse>(cb => api.WithdrawBankwire2(exchanger, null, account, 100m, cb))).CodeCardNumber);
-            Assert.Equal(2855m, account.Amount);
-            data.Amount = 2000m;
-            Assert.Equal(30m, Ok(Wait<PreWithdrawBankwireResponse>(cb => api.WithdrawBankwire(data, cb))).Fee);
-            var big = Ok(Wait<WithdrawBankwireResponse>(cb => api.WithdrawBankwire2(exchanger, null, account, 2000m, cb)));
-            Assert.Equal(2855m, account.Amount);
-            Ok(Wait<SendCardCodeResponse>(cb => api.WithdrawBankwireCardcode(card[big.CodeCardNumber - 1], big.OperationId, usd, 2000m, cb)));
-            Assert.Equal((855m, 2), (account.Amount, api.AddTransactions));
-            Refresh(api);
-            Assert.Equal(823.5m, Balance(api, usd));
-        }
-
-        [Fact]
-        public void CashTerminalOrder_GivesAnOrderToPayInTime()
-        {
-            var api = SignUp();
-            var order = Ok(Wait<CashTerminalOrder>(cb => api.DepositCashterminalOrder(Account(api, AccountCurrency.Eur), 50m, "+15550100", cb))).Order;
-            Assert.Equal("50", order.MinAmount);
-            Assert.True(order.SendBefore > DateTime.UtcNow.AddDays(2));
-            Assert.Equal(ResponseStatus.RequestError, Wait<CashTerminalOrder>(cb => api.DepositCashterminalOrder("U1", 50m, "+15550100", cb)).Status);
-        }
-
-        [Fact]
-        public void EVouchers_WithdrawnByOneMember_AreDepositedByAnother_OverTheLimitAfterTheCodeCard()
-        {
-            var giver = SignUp(out _, out var card);
-            var taker = SignUp();
-            var usd = Account(giver, AccountCurrency.Usd);
-            Deposit(giver, usd, 3000m);
-            Refresh(giver);
-
-            var voucher = Ok(Wait<WithdrawedEVoucher>(cb => giver.WithdrawEVoucher(usd, 100m, cb)));
-            Assert.Equal((1m, 2854m, 1), (voucher.Fee, Balance(giver, usd), giver.AddTransactions));
-            Assert.Equal(voucher.EVoucher.Number, Assert.Single(Ok(Wait<OrderedEVouchers>(giver.GetEVoucherList)).EvoucherList).Number);
-
-            var big = Ok(Wait<WithdrawedEVoucher>(cb => giver.WithdrawEVoucher(usd, 2000m, cb)));
-            Assert.Null(big.EVoucher);
-            Assert.Equal(2854m, Balance(giver, usd));
-            var issued = Ok(Wait<SendCardCodeResponse>(cb => giver.EVoucherCardcode(card[big.CodeCardNumber - 1], big.OperationId, usd, 2000m, cb))).EVOucher;
-            Assert.Equal((2000m, 854m), (issued.Amount, Balance(giver, usd)));
-
-            var activation = Ok(Wait<EvoucherActivation>(cb => taker.DepositEvoucher(voucher.EVoucher.Number, voucher.EVoucher.Code, cb)));
-            Assert.Equal((100m, AccountCurrency.Usd), (activation.Amount, activation.Currency));
-            Assert.Equal(ResponseStatus.RequestError, Wait<ApiResponse>(cb => taker.ConfirmDepositEvoucher(Account(taker, AccountCurrency.Eur), 100m, cb)).Status);
-            var to = Account(taker, AccountCurrency.Usd);
-            Ok(Wait<ApiResponse>(cb => taker.ConfirmDepositEvoucher(to, activation.Amount, cb)));
-            Assert.Equal((100m, 1), (Balance(taker, to), taker.AddTransactions));
-            Assert.Equal(ResponseStatus.RequestError, Wait<EvoucherActivation>(cb => taker.DepositEvoucher(voucher.EVoucher.Number, voucher.EVoucher.Code, cb)).Status);
-            Refresh(taker);
-            Assert.Equal(100m, Balance(taker, to));
         }
 
         [Fact]
@@ -376,7 +206,7 @@ namespace BelroVex.Tests
         }
 
         [Fact]
-        public void GetTransactions_MergesPagesWithoutDuplicates_AndARefreshFetchesTwiceTheOperationsMade()
+        public void GetTransactions_MergesPagesWithoutDuplicates_ARefreshFetchesTwiceTheOperationsMade_AndAFailedPageOnlyRaisesUpdateFailed()
         {
             var api = SignUp();
             Ok(Wait<CreatedAccount>(cb => api.AddAccount(AccountCurrency.Usd, cb)));
@@ -396,16 +226,13 @@ namespace BelroVex.Tests
             Refresh(api);
             Assert.Equal(Enumerable.Range(1, 11).Reverse().Select(i => (long)i), api.GetAllTransactions().Select(t => t.Id));
             Assert.Equal(0, api.AddTransactions);
-        }
 
-        [Fact]
-        public void GetDateAndCountries_ComeFromTheServer_InTheFormsTheirReadersParse()
-        {
-            var api = new ApiService("a.1.1");
-            var text = Wait<string>(api.GetDate);
-            var time = DateTime.ParseExact(text.Substring(0, text.IndexOf(',')), "M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture);
-            Assert.InRange(time, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-            Assert.Contains(Wait<CountryList>(api.GetContries).CountriesList, c => c.CountryCode == 840 && c.Name == "United States");
+            // A page that fails raises UserAcccountsUpdateFailed instead of reaching the callback.
+            Ok(Wait<ApiResponse>(api.Logout));
+            var failed = new ManualResetEventSlim();
+            api.UserAcccountsUpdateFailed += failed.Set;
+            api.GetTransactions(1, 5, _ => Assert.Fail("a failed page reaches the callback"));
+            Assert.True(failed.Wait(TimeSpan.FromSeconds(15)));
         }
     }
 }

@@ -40,6 +40,12 @@ namespace BelroVex.Tests
 			return output.ToString();
 		}
 
+		/// <summary>The app's own ApiService.</summary>
+		public static ApiService Session()
+		{
+			return Container.Resolve<ApiService>();
+		}
+
 		public static string Do(params string[] commands)
 		{
 			var screen = "";

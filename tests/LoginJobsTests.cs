@@ -5,6 +5,7 @@ using Calvalin.BelroVex.Common.ApiDataModel.ExchangeApiData;
 using Calvalin.BelroVex.Common.ApiDataModel.UserApiData;
 using Calvalin.BelroVex.Common.Enums;
 using Xunit;
+using static BelroVex.Tests.AppShell;
 
 namespace BelroVex.Tests
 {
@@ -18,11 +19,6 @@ namespace BelroVex.Tests
 		{
 			lock (ServerFixture.Server.Printed)
 				return ServerFixture.Server.Printed.Count;
-		}
-
-		private static ApiService Session()
-		{
-			return Container.Resolve<ApiService>();
 		}
 
 		/// <summary>A request made with sid, as a second client holding it would make it.</summary>

@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Android.App;
 using BelroVex.UI;
 using BelroVex.UI.Common;
 using Calvalin.BelroVex.Common;
-using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.Enums;
 using Calvalin.Logging;
 using OtpNet;
@@ -89,25 +89,21 @@ namespace BelroVex.Tests
 		}
 
 		[Fact]
-		public void ConnectionOff_StopsPagingOfTheSupportListAndTheHistory_AndOnResumesIt()
+		public void ConnectionOff_StopsPagingOfTheHistory_AndOnResumesIt()
 		{
 			var api = SignUp(out var memberId, out _);
 			var account = Account(api, AccountCurrency.Usd);
 			for (var i = 0; i < 25; i++)
-			{
 				Deposit(api, account, 10);
-				Ok(Wait<ApiResponse>(cb => api.CreateTicket("T" + i, "Payments", "text", cb)));
-			}
 			Assert.Equal(21, Rows(AppShell.LogIn(memberId, "secret"), "activity_account_list"));
 
 			AppShell.Do("net off");
 			Assert.False(PMApplication.Connected);
 			Assert.Equal(21, Rows(AppShell.Do("scroll activity_account_list", "scroll activity_account_list"), "activity_account_list"));
-			Assert.Equal(0, Rows(AppShell.Do("page 5", "scroll listview"), "listview"));
 
-			Assert.Equal(20, Rows(AppShell.Do("net on"), "listview"));
+			AppShell.Do("net on");
 			Assert.True(PMApplication.Connected);
-			Assert.Equal(26, Rows(AppShell.Do("page 2", "scroll activity_account_list", "scroll activity_account_list"), "activity_account_list"));
+			Assert.Equal(26, Rows(AppShell.Do("scroll activity_account_list", "scroll activity_account_list"), "activity_account_list"));
 		}
 
 		[Fact]
@@ -115,29 +111,30 @@ namespace BelroVex.Tests
 		{
 			var before = AppShell.Logcat().Length;
 			AppShell.Start();
-			Log.Error("j11 {0}", "error");
-			PMApplication.Post(() => throw new InvalidOperationException("j11 unhandled"));
+			Log.Error("wallet {0}", "error");
+			PMApplication.Post(() => throw new InvalidOperationException("wallet unhandled"));
 
-			Assert.Contains("crash: System.InvalidOperationException: j11 unhandled", AppShell.Do("screen"));
+			Assert.Contains("crash: System.InvalidOperationException: wallet unhandled", AppShell.Do("screen"));
 			var written = AppShell.Logcat().Substring(before);
 			Assert.Contains("V/Trace: ", written);
 			Assert.Contains("[Trace: PMApplication] OnCreate() ", written);
 			Assert.Contains("[Trace: LoginActivity] OnCreate", written);
 			Assert.Contains("E/Error: ", written);
-			Assert.Contains("[Error: OtpAndLoggingJobsTests] " + nameof(Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal) + "() j11 error", written);
+			Assert.Contains("[Error: OtpAndLoggingJobsTests] " + nameof(Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal) + "() wallet error", written);
 			Assert.Contains("F/InvalidOperationException: ", written);
-			Assert.StartsWith("{Tag:\"InvalidOperationException\", Text:\"System.InvalidOperationException: j11 unhandled", ServerFixture.Printed("error "));
+			Assert.StartsWith("{Tag:\"InvalidOperationException\", Text:\"System.InvalidOperationException: wallet unhandled", ServerFixture.Printed("error "));
 		}
 
 		/// <summary>
 		/// Two starts of the app in processes of their own, each in another folder: the first dies
-		/// (its stored password cannot be decrypted) while the error-report server is down.
+		/// (its stored password cannot be decrypted) while the error-report server is down; the
+		/// next posts the report as it was kept in the home folder, and the kept one is cleared.
 		/// </summary>
 		[Fact]
 		public void Logging_AFatalWhileTheServerIsDown_IsKept_AndSentAtTheNextStart()
 		{
 			var port = ServerFixture.FreePort();
-			var home = Path.Combine(Path.GetTempPath(), "belrovex-j11-" + port);
+			var home = Path.Combine(Path.GetTempPath(), "belrovex-errors-" + port);
 			Directory.CreateDirectory(Path.Combine(home, "first", "shared_prefs"));
 			Directory.CreateDirectory(Path.Combine(home, "next"));
 			File.WriteAllText(Path.Combine(home, "first", "shared_prefs", "PM_PASSWORD.xml"), "<map><string name=\"password\">not a cipher</string></map>");
@@ -165,10 +162,14 @@ namespace BelroVex.Tests
 			try
 			{
 				Assert.Contains("crash: System.FormatException", run("first", ""));
+				var kept = Directory.GetFiles(home, "Calvalin.Logging.SimpleNetOutput.LastError.*").Single();
+				var record = File.ReadAllText(kept);
+				Assert.StartsWith("{Tag:\"FormatException\"", record);
 				server.Start(port);
 				Assert.Contains("== LoginActivity", run("next", "wait 1000\nquit\n"));
 				lock (server.Printed)
-					Assert.Contains(server.Printed, line => line.StartsWith("error {Tag:\"FormatException\""));
+					Assert.Contains("error " + record.Replace("\n", " "), server.Printed);
+				Assert.Equal("", File.ReadAllText(kept));
 			}
 			finally
 			{

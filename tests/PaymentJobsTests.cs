@@ -101,17 +101,20 @@ namespace BelroVex.Tests
 			var screen = Pay(Account(SignUp(), AccountCurrency.Usd), "1500") + Do("click proceedPayee");
 			Assert.Matches(@"codeword No\. \d+ of your code card to send a payment\.", screen);
 			var codeword = Codeword(screen, card);
+			Assert.Equal((1970m, 0), (Balance(Session(), usd), Session().AddTransactions));
 			Assert.Contains("toast: Incorrect code card number", Do("type codecardnumber abcd", "click confirmcodecard"));
 			screen = Do("type codecardnumber 1" + codeword, "click confirmcodecard");
 			Assert.Matches("toast: Wrong code for codeword", screen);
 			Assert.Contains("codecardnumber EditText \"\"", screen);
 			Assert.Contains("Payment successful", Do("type codecardnumber " + codeword, "click confirmcodecard"));
+			Assert.Equal((462.5m, 1), (Balance(Session(), usd), Session().AddTransactions));
 			Refresh(api);
 			Assert.Equal(462.5m, Balance(api, usd));
 		}
 
 		/// <summary>
-		/// Funded after the page was made: Next reads the balance the update brought.
+		/// Funded after the page was made: Next reads the balance the update brought. The app's
+		/// balances follow the exchange before any refresh.
 		/// </summary>
 		[Fact]
 		public void Exchange_AtTheServersRate_ResetsThePage_AndTheBalancesFollow()
@@ -127,10 +130,12 @@ namespace BelroVex.Tests
 			Assert.Contains("== ConfirmExchangeActivity", screen);
 			Assert.Contains("each_value TextView \"1970.00 USD\"", screen);
 			Assert.Contains("The exchange is done.", Do("click proceedExchange"));
+			var eur = Account(Session(), AccountCurrency.Eur);
+			Assert.Equal((1870m, 92.59m, 1), (Balance(Session(), usd), System.Math.Round(Balance(Session(), eur), 2), Session().AddTransactions));
 			Assert.Contains("exchangeAmount EditText \"\"", Do("click btn1"));
 			Assert.Contains(usd + " | 1870.00 USD | E", Do("page 2", "menu action_update"));
 			Refresh(api);
-			Assert.Equal(92.59m, System.Math.Round(Balance(api, Account(api, AccountCurrency.Eur)), 2));
+			Assert.Equal(92.59m, System.Math.Round(Balance(api, eur), 2));
 		}
 
 		[Theory]

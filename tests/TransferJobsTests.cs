@@ -65,36 +65,48 @@ namespace BelroVex.Tests
 			Assert.Contains("#0 " + usd + " | 0.00 USD", accounts);
 			Assert.DoesNotContain("EUR", accounts);
 			Assert.Contains("The eVoucher is credited to your account.", Do("item listview 0", "click transfer_submit"));
+			Assert.Equal((100m, 1), (Balance(Session(), usd), Session().AddTransactions));
 			Refresh(api);
 			Assert.Equal(100m, Balance(api, usd));
+		}
+
+		/// <summary>The bank-wire withdrawal form filled in and sent: the exchangers' step.</summary>
+		private static string WithdrawBankWire(string amount)
+		{
+			Open(4, 0);
+			return Do("type transfer_amount " + amount, "click bank_country", "item listview 3", "click user_country", "item listview 3",
+				"type bank_name First Bank", "type bank_swift FBNKUS33", "type bank_account 123456789", "click transfer_submit");
 		}
 
 		/// <summary>
 		/// The fee comes on top of the amount, on the screen's balance as on the server's.
 		/// </summary>
 		[Fact]
-		public void WithdrawBankWire_OverTheLimit_AsksTheCodeCard_AndTheBalanceFallsByAmountAndFee()
+		public void WithdrawBankWire_UnderTheLimitAtOnce_OverItAfterTheCodeCard_AndTheBalanceFallsByAmountAndFee()
 		{
 			var api = Member(out var usd, out var card, 3000m);
-			Open(4, 0);
-			Do("type transfer_amount 1500", "click bank_country", "item listview 3", "click user_country", "item listview 3",
-				"type bank_name First Bank", "type bank_swift FBNKUS33", "type bank_account 123456789");
-			Assert.Contains("Fee: 22.50 USD", Do("click transfer_submit"));
+			WithdrawBankWire("100");
+			Assert.Contains("Your bank wire order is placed.", Do("click primary_exchanger", "item listview 0", "click transfer_submit"));
+			Assert.Equal((2853.5m, 1), (Balance(Session(), usd), Session().AddTransactions));
+			Do("click btn1");
+			Assert.Contains("Fee: 22.50 USD", WithdrawBankWire("1500"));
 
 			var screen = Do("click primary_exchanger", "item listview 0", "click transfer_submit");
 			Assert.Contains("of your code card to withdraw by bank wire.", screen);
 			Assert.Contains("Your bank wire order is placed.", Do("type codecardnumber " + Codeword(screen, card), "click confirmcodecard"));
 			Refresh(api);
-			Assert.Equal(1432.5m, Balance(api, usd));
-			Assert.Contains(usd + " | 1432.50 USD", Do("click btn1", "page 4", "click itemsList/1", "click transfer_account"));
+			Assert.Equal(1331m, Balance(api, usd));
+			Assert.Contains(usd + " | 1331.00 USD", Do("click btn1", "page 4", "click itemsList/1", "click transfer_account"));
 		}
 
 		[Fact]
-		public void WithdrawEVoucher_OverTheLimit_ShowsTheVoucherAfterTheCodeCard_InTheList_AndAnotherMemberDepositsIt()
+		public void WithdrawEVoucher_UnderTheLimitAtOnce_OverItAfterTheCodeCard_InTheList_AndAnotherMemberDepositsIt()
 		{
 			Member(out var usd, out var card, 3000m);
 			Open(4, 1);
 			Assert.Contains("toast: Not enough money on " + usd, Do("type transfer_amount 5000", "click transfer_submit"));
+			Assert.Contains("voucher_result TextView \"Fee: 1\\neVoucher: Number: ", Do("type transfer_amount 100", "click transfer_submit"));
+			Assert.Equal((2854m, 1), (Balance(Session(), usd), Session().AddTransactions));
 
 			var screen = Do("type transfer_amount 2000", "click transfer_submit");
 			Assert.Contains("voucher_result TextView \"Fee: 20\\nCode card number: ", screen);
@@ -107,7 +119,7 @@ namespace BelroVex.Tests
 			var voucher = Regex.Match(screen, @"eVoucher: Number: (\d+) Code: (\d+)""");
 			Assert.True(voucher.Success, screen);
 			Assert.Contains("| Number: " + voucher.Groups[1].Value + " Code: " + voucher.Groups[2].Value + " | 2000.00 USD", screen);
-			Assert.Contains(usd + " | 935.00 USD", Do("click transfer_account"));
+			Assert.Contains(usd + " | 834.00 USD", Do("click transfer_account"));
 
 			var taker = SignUp();
 			Ok(Wait<EvoucherActivation>(cb => taker.DepositEvoucher(voucher.Groups[1].Value, voucher.Groups[2].Value, cb)));

@@ -282,7 +282,6 @@ namespace WalletServer
 					if (string.IsNullOrWhiteSpace(f["mobilePhone"]))
 						throw Wrong("The order needs a mobile phone number");
 					var order = new { Id = _nextId++, Account = orderAccount.AccountName, MinAmount = orderAmount.ToString(CultureInfo.InvariantCulture), SendBefore = DateTime.UtcNow.AddDays(3), Phone = f["mobilePhone"] };
-					m.Orders.Add(order);
 					return Ok("Order", order);
 				case "transfer_withdraw_evoucher":
 					var voucherFrom = Own(m, f["fromAccount"]);
@@ -596,7 +595,6 @@ namespace WalletServer
 			public readonly List<object> Transactions = new List<object>();
 			public readonly List<object> Payees = new List<object>();
 			public readonly List<Ticket> Tickets = new List<Ticket>();
-			public readonly List<object> Orders = new List<object>();
 		}
 
 		private class Acct
