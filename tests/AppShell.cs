@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Android.App;
+using BelroVex.UI.Dialogs;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.Enums;
 using Xunit;
@@ -23,6 +24,8 @@ namespace BelroVex.Tests
 		/// </summary>
 		public static string Start()
 		{
+			// As in a new process, no selection list of the last start counts as open.
+			typeof(SelectionDialog).GetProperty(nameof(SelectionDialog.IsShowing)).SetValue(null, false);
 			var output = new StringWriter();
 			var stdin = Console.In;
 			var stdout = Console.Out;
