@@ -60,7 +60,7 @@ namespace BelroVex.Tests
 		public void AutoUpdate_RefreshesThePageWhileTheHomeScreenIsOpen_AndStopsWhenItCloses()
 		{
 			var api = Member(out var usd, out _);
-			var timer = (Timer)typeof(ApiService).GetField("_updateTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Container.Resolve<ApiService>());
+			var timer = (Timer)typeof(ApiService).GetField("_updateTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Session());
 			Assert.True(timer.Enabled);
 			Deposit(api, usd, 100m);
 			string screen;

@@ -1,4 +1,3 @@
-using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel;
 using Calvalin.BelroVex.Common.Enums;
 using CreatedAccount = Calvalin.BelroVex.Common.ApiDataModel.UserApiData.CreatedAccount;
@@ -157,7 +156,7 @@ namespace BelroVex.Tests
 		public void Exchange_Currencies_RefuseTheSameTwiceOrOneWithoutAWallet(int second, string toast)
 		{
 			Member(out _, out _, 2000m);
-			Container.Resolve<ApiService>().User.Accounts.RemoveAt(2);
+			Session().User.Accounts.RemoveAt(2);
 			var screen = Do("page 1", "click firstCurrenciesButton", "pick secondPickerContainer " + second, "click cancelExchangeButton");
 			Assert.Contains(toast, screen);
 			Assert.Contains("cancelExchangeButton", screen);

@@ -86,7 +86,7 @@ namespace BelroVex.Tests
 			Assert.Contains("toast: New ticket is created", screen);
 			Assert.Contains("/Card", screen);
 			Assert.Contains(NoPlaceholder, screen);
-			Assert.Equal("Payments", Container.Resolve<ApiService>().GetCachedTickets()[0].Department);
+			Assert.Equal("Payments", AppShell.Session().GetCachedTickets()[0].Department);
 		}
 
 		[Fact]
