@@ -140,16 +140,17 @@ namespace BelroVex.Tests
 		}
 
 		/// <summary>
-		/// GetContries hands no list at all when the download fails.
+		/// GetContries hands no list at all when the download fails; a list it got is kept.
 		/// </summary>
 		[Fact]
-		public void BankWireCountries_WithTheServerUnreachable_ShowNoConnection_AndComeOnTheNextPick()
+		public void BankWireCountries_WithTheServerUnreachable_ShowNoConnection_AndComeOnTheNextPick_ThenFromTheCache()
 		{
 			Member(out _, out _);
 			Open(4, 0);
 			var screen = Offline("click bank_country");
 			Assert.Contains("toast: You don't have a connection to the Internet", screen);
 			Assert.Contains("#3 Canada", Do("click bank_country"));
+			Assert.Contains("#3 Canada", Offline("item listview 3", "back", "click itemsList/0", "click bank_country"));
 		}
 	}
 }

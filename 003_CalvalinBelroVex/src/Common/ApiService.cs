@@ -306,8 +306,11 @@ namespace Calvalin.BelroVex.Common
 
 		public void GetContries(Action<CountryList> callback)
 		{
-			// The callback runs synchronously on the caller's thread, after the blocking download.
-			callback(GetCountryList());
+			// The callback runs synchronously on the caller's thread, after the blocking download
+			// when the list is not cached yet; a failed download caches nothing.
+			if (!IsCountriesCached())
+				_cachedCountryList = GetCountryList();
+			callback(_cachedCountryList);
 		}
 
 		public bool IsCountriesCached()

@@ -18,9 +18,8 @@ namespace Calvalin.BelroVex.ValueCheckers
             // Upper-casing lets lower-case prefixes like "u" pass the letter test.
             value = value.ToUpper();
             long number;
-            // The parse starts at index 2, so the second character is never checked; "U1234"
-            // parses "234", and a two-character value parses an empty string and fails.
-            if (value.Length < 2 || (value[0] != UsdChar && value[0] != EurChar && value[0] != GoldChar && value[0] != BtcChar) || !long.TryParse(value.Substring(2), out number))
+            // Everything after the letter must parse as a number.
+            if (value.Length < 2 || (value[0] != UsdChar && value[0] != EurChar && value[0] != GoldChar && value[0] != BtcChar) || !long.TryParse(value.Substring(1), out number))
             {
                 return Incorrect(Strings.IncorrectAccountString);
             }
