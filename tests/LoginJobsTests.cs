@@ -148,6 +148,17 @@ namespace BelroVex.Tests
 			Assert.NotEqual(captcha, ServerFixture.Printed("captcha "));
 		}
 
+		[Fact]
+		public void LogIn_AfterACaptchaRefreshThatFailed_StillSendsTheShownCaptcha()
+		{
+			ApiServiceTests.SignUp(out var memberId, out _);
+			AppShell.Start();
+			var captcha = Captcha();
+			Offline("click ibtnRefresh");
+
+			Assert.Contains("== ConfirmPinCodes", SubmitLogin(memberId, "secret", captcha));
+		}
+
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]

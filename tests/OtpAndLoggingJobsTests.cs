@@ -71,13 +71,19 @@ namespace BelroVex.Tests
 			Assert.Null(Storage().LoadOtpSecret(Application.Context));
 		}
 
-		/// <summary>RFC 6238's SHA-1 secret at its time 1234567890, given as the server's time.</summary>
-		[Fact]
-		public void PasswordGenerator_ShowsTheKnownCode_ForAKnownSecretAtTheServersTime()
+		/// <summary>
+		/// RFC 6238's SHA-1 secret at its time 1234567890, given as the server's time, with or
+		/// without a comma and zone after it.
+		/// </summary>
+		[Theory]
+		[InlineData(", UTC")]
+		[InlineData("")]
+		public void PasswordGenerator_ShowsTheKnownCode_ForAKnownSecretAtTheServersTime(string zone)
 		{
 			AppShell.LogIn(out _);
 			Storage().StoreOtpSecret("GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ", Application.Context);
 			ServerFixture.Server.Clock = () => new DateTime(2009, 2, 13, 23, 31, 30, DateTimeKind.Utc);
+			ServerFixture.Server.ClockZone = zone;
 			try
 			{
 				Assert.Contains("PasswordView_ TextView \"005924\"", AppShell.Do("click generatePasswordButton"));
@@ -85,6 +91,7 @@ namespace BelroVex.Tests
 			finally
 			{
 				ServerFixture.Server.Clock = () => DateTime.UtcNow;
+				ServerFixture.Server.ClockZone = ", UTC";
 			}
 		}
 

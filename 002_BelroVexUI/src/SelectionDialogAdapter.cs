@@ -24,6 +24,7 @@ namespace BelroVex.UI
             _viewInflater = viewInflater;
             _viewRefiler = viewRefiller;
             _clickCallback = clickCallback;
+            Items = items;
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

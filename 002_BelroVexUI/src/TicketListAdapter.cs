@@ -58,9 +58,8 @@ namespace BelroVex.UI
 
         public void AddItem(Ticket ticket)
         {
-            // Contains uses Ticket equality, so whether a duplicate is caught depends on how
-            // Ticket defines equality.
-            if (!_items.Contains(ticket))
+            // A ticket is the same ticket by its Id, also when fetched again as a new object.
+            if (!_items.Any(item => item.Id == ticket.Id))
             {
                 _items.Add(ticket);
                 base.Add(ticket);

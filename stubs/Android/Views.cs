@@ -54,14 +54,21 @@ namespace Android.Views
 
 	public sealed class MotionEvent : Java.Lang.Object
 	{
-		internal MotionEvent(MotionEventActions action, float rawX)
+		private readonly float _x;
+
+		/// <summary>x is from the view's left edge.</summary>
+		internal MotionEvent(MotionEventActions action, float x)
 		{
 			Action = action;
-			RawX = rawX;
+			_x = x;
 		}
 
 		public MotionEventActions Action { get; private set; }
-		public float RawX { get; private set; }
+
+		public float GetX()
+		{
+			return _x;
+		}
 	}
 
 	public class ViewConfiguration : Java.Lang.Object
@@ -192,7 +199,6 @@ namespace Android.Views
 		public Resources Resources { get { return Context.Resources; } }
 		public int Width { get { return Resources.DisplayMetrics.WidthPixels; } }
 		public int Height { get { return 0; } }
-		public int Right { get { return Width; } }
 		public bool IsFocused { get { return Window != null && Window.Focus == this; } }
 		public IBinder WindowToken { get { return Window == null ? null : Window.Token; } }
 
@@ -282,7 +288,7 @@ namespace Android.Views
 		{
 			foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
 			{
-				var e = new MotionEvent(action, Right - 1);
+				var e = new MotionEvent(action, Width - 1);
 				if (_onTouch != null && _onTouch.OnTouch(this, e))
 				{
 					continue;

@@ -68,6 +68,9 @@ namespace WalletServer
 		/// <summary>The server's clock, which answers get_time.</summary>
 		public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
 
+		/// <summary>What get_time's answer says after the time.</summary>
+		public string ClockZone { get; set; } = ", UTC";
+
 		public void Start(int port)
 		{
 			_listener = new HttpListener();
@@ -151,7 +154,7 @@ namespace WalletServer
 				case "user_captcha_image":
 					return _captchas.ContainsKey(f["sid"] ?? "") ? Png(80, 30) : null;
 				case "user_get_time":
-					return Clock().ToString("M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture) + ", UTC";
+					return Clock().ToString("M/d/yy h:mm:ss tt", CultureInfo.InvariantCulture) + ClockZone;
 				case "common_get_countries":
 					return Countries;
 				case "user_register":

@@ -198,12 +198,13 @@ namespace BelroVex.UI.Activities
 								_messageListAdapter.Add (item);
 
 								// A stored answer is shown as its own entry right after the
-								// message it answers, with the sender flipped.
+								// message it answers, with the sender flipped, dated one millisecond
+								// (in the ticks that Date counts) after it.
 								if (!string.IsNullOrEmpty (item.Answer))
 								{
 									var newMessage = new TicketMessage ()
 									{
-										Date = item.Date + new TimeSpan(TimeSpan.TicksPerMillisecond),
+										Date = (long.Parse(item.Date) + TimeSpan.TicksPerMillisecond).ToString(),
 										Sender = item.Sender == Sender.Customer ? Sender.Support : Sender.Customer,
 										Text = item.Answer
 									};
@@ -390,6 +391,9 @@ namespace BelroVex.UI.Activities
 
         private bool isSecretExists;
 
+        /// <summary>Between OnResume and OnPause: only then may a date reply start the timer.</summary>
+        private bool isResumed;
+
         private ApiService _apiService;
 
         private DateTime serverTime;
@@ -473,6 +477,7 @@ namespace BelroVex.UI.Activities
         protected override void OnResume()
         {
             base.OnResume();
+            isResumed = true;
             var storage = Container.Resolve<SecureStorage>();
 
             isSecretExists = !string.IsNullOrEmpty(storage.LoadOtpSecret(this));
@@ -497,6 +502,7 @@ namespace BelroVex.UI.Activities
         protected override void OnPause()
         {
             base.OnPause();
+            isResumed = false;
 
             if (isSecretExists)
             {
@@ -512,6 +518,12 @@ namespace BelroVex.UI.Activities
             // it.
             PMApplication.Post(() =>
             {
+                // A reply that comes after OnPause is dropped; the next OnResume asks again.
+                if (!isResumed)
+                {
+                    return;
+                }
+
                 // An empty reply means no server time is available, so no code is shown and the
                 // activity closes.
                 if (string.IsNullOrEmpty(dateStr))
@@ -527,10 +539,9 @@ namespace BelroVex.UI.Activities
                 try
                 {
                     DialogManager.Dismiss();
-                    // Only the text before the first comma is parsed, as US-style "M/d/yy h:mm:ss
-                    // tt" in the invariant culture. A string with no comma makes IndexOf return
-                    // -1, and Substring then throws ArgumentOutOfRangeException.
-                    DateTime time = DateTime.ParseExact(dateStr.Substring(0, dateStr.IndexOf(',')), "M/d/yy h:mm:ss tt", culture);
+                    // Only the text before the first comma, or the whole text when it has none, is
+                    // parsed, as US-style "M/d/yy h:mm:ss tt" in the invariant culture.
+                    DateTime time = DateTime.ParseExact(dateStr.Split(',')[0], "M/d/yy h:mm:ss tt", culture);
 
                     // The code tracks the server clock: 30-second steps, SHA-1, 6 digits, with a
                     // time correction taken from the server time rather than the device clock. If
@@ -642,12 +653,12 @@ namespace BelroVex.UI.Activities
         public bool OnTouch(View v, MotionEvent e)
         {
             // Index 2 of the compound drawables is the right-hand one. A touch released inside its
-            // width starts the scanner instead of normal editing.
+            // width (from the field's own right edge) starts the scanner instead of normal editing.
             if (e.Action == MotionEventActions.Up)
             {
                 int rigthSide = secretCode.GetCompoundDrawables()[2].Bounds.Width();
 
-                if (e.RawX >= (secretCode.Right - rigthSide))
+                if (e.GetX() >= (secretCode.Width - rigthSide))
                 {
                     scanAsync();
                     return true;

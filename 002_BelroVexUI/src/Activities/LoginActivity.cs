@@ -82,7 +82,7 @@ namespace BelroVex.UI.Activities
     [Conditional("TEST")]
     private void ShowBuildNumber()
     {
-      FindViewById<TextView>(Resource.Id.textViewBuildTimestamp).Visibility = Android.Views.ViewStates.Invisible;
+      FindViewById<TextView>(Resource.Id.textViewBuildTimestamp).Visibility = Android.Views.ViewStates.Visible;
     }
 
     protected override void OnCreate(Bundle bundle)

@@ -15,8 +15,8 @@ namespace BelroVex.UI.Adapters
         private int _resource;
 
         /// <summary>
-        /// The updater reads this list directly, so changes made through Add or Clear must also be
-        /// visible in it.
+        /// The list the adapter was made with; the base adapter keeps its own copy, which Add and
+        /// Clear change, and rows are filled from that.
         /// </summary>
         private IList<T> _items;
 
@@ -36,7 +36,7 @@ namespace BelroVex.UI.Adapters
             }
             // Runs for new and recycled views alike, so the updater must reset every field it
             // sets.
-            _updater(_items[position], convertView);
+            _updater(GetItem(position), convertView);
             return convertView;
         }
     }

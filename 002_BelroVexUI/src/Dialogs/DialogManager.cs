@@ -151,9 +151,15 @@ namespace BelroVex.UI.Dialogs
             };
 
             // This covers closing by Back or outside touch, so the flag is cleared however the
-            // dialog closes.
+            // dialog closes. The event may come after Dismiss, when the manager already shows
+            // another dialog: that one is left as it is.
+            var shown = _dialog;
             _dialog.DismissEvent += (sender, e) =>
             {
+                if (_dialog != shown)
+                {
+                    return;
+                }
                 IsShowing = false;
                 _dialog = null;
             };

@@ -58,6 +58,8 @@ namespace BelroVex.UI.Dialogs
                 catch (System.Exception ex)
                 {
                     Log.Error(ex.ToString());
+                    // Nothing is loading now, so a later tap may open the list.
+                    _loading = false;
                 }
             }
         }

@@ -326,6 +326,8 @@ namespace BelroVex.UI.Fragments
                     return;
                 }
 
+                // Removed first, so a handler that is still attached is not added twice.
+                View.FindViewById<ListView>(Resource.Id.activity_account_list).Scroll -= OnScrollList;
                 View.FindViewById<ListView>(Resource.Id.activity_account_list).Scroll += OnScrollList;
             }, 1000);
 

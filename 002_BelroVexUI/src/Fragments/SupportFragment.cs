@@ -66,7 +66,7 @@ namespace BelroVex.UI.Fragments
 
         public override void OnResume()
         {
-            base.OnStart();
+            base.OnResume();
         }
         
         /// <summary>
@@ -202,6 +202,13 @@ namespace BelroVex.UI.Fragments
         /// </summary>
         private void OnLoadTicketsCallback(TicketList ticketList, bool allLoaded, bool reloaded)
         {
+            // A reply to a fragment that has left its activity meanwhile is dropped; the tickets
+            // stay in the service's cache.
+            if (Activity == null)
+            {
+                return;
+            }
+
             Activity.RunOnUiThread(() =>
             {
                 SetPlaceholderVisibility(allLoaded && (ticketList.Messages == null || ticketList.Messages.Count == 0));

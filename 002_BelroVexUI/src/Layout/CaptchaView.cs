@@ -85,7 +85,10 @@ namespace BelroVex.UI.Layout
                 try
                 {
                     // DecodeStream also returns null for data that is not an image.
-                    return BitmapFactory.DecodeStream(client.OpenRead(src));
+                    using (var stream = client.OpenRead(src))
+                    {
+                        return BitmapFactory.DecodeStream(stream);
+                    }
                 }
                 catch (System.Exception e)
                 {
@@ -138,6 +141,10 @@ namespace BelroVex.UI.Layout
                 },
                 (fail) =>
                 {
+                    if (CaptchaLoadingFinished != null)
+                    {
+                        CaptchaLoadingFinished();
+                    }
                     _captchaRefreshProgressBar.Visibility = ViewStates.Gone;
                     _refreshButton.Visibility = ViewStates.Visible;
                 });
