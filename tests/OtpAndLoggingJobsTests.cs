@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Android.App;
 using BelroVex.UI;
@@ -129,7 +130,9 @@ namespace BelroVex.Tests
 			Assert.Contains("E/Error: ", written);
 			Assert.Contains("[Error: OtpAndLoggingJobsTests] " + nameof(Logging_ReachesTheLogcatWithClassAndMethod_AndAnUnhandledExceptionIsPostedAsFatal) + "() wallet error", written);
 			Assert.Contains("F/InvalidOperationException: ", written);
-			Assert.StartsWith("{Tag:\"InvalidOperationException\", Text:\"System.InvalidOperationException: wallet unhandled", ServerFixture.Printed("error "));
+			var report = JsonDocument.Parse(ServerFixture.Printed("error ")).RootElement;
+			Assert.Equal("InvalidOperationException", report.GetProperty("Tag").GetString());
+			Assert.StartsWith("System.InvalidOperationException: wallet unhandled\n   at ", report.GetProperty("Text").GetString());
 		}
 
 		/// <summary>
@@ -171,7 +174,7 @@ namespace BelroVex.Tests
 				Assert.Contains("crash: System.FormatException", run("first", ""));
 				var kept = Directory.GetFiles(home, "Calvalin.Logging.SimpleNetOutput.LastError.*").Single();
 				var record = File.ReadAllText(kept);
-				Assert.StartsWith("{Tag:\"FormatException\"", record);
+				Assert.StartsWith("{\"Tag\":\"FormatException\"", record);
 				server.Start(port);
 				Assert.Contains("== LoginActivity", run("next", "wait 1000\nquit\n"));
 				lock (server.Printed)

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using System;
+using System.Text.Json;
 
 namespace Calvalin.Logging
 {
@@ -56,10 +57,9 @@ namespace Calvalin.Logging
 		#region Methods
 		public string ToJson()
 		{
-			// Values are inserted as-is with no escaping, so a quote in Text, such as in a stack
-			// trace, changes the output's structure.
-			string format = "{{Tag:\"{0}\", Text:\"{1}\", Level:\"{2}\", AppName:\"{3}\", AppVersion:\"{4}\", SourceId:\"{5}\", DeviceModel:\"{6}\", OSName:\"{7}\", OSVersion:\"{8}\", SourceTypeName:\"{9}\", MethodName:\"{10}\"}}";
-			string json = string.Format(format, Tag, Text, Level, AppName, AppVersion, SourceId, DeviceModel, OSName, OSVersion, SourceTypeName, MethodName);
+			// The serializer quotes the names and escapes the values, such as the quotes and line
+			// breaks of a stack trace.
+			string json = JsonSerializer.Serialize(new { Tag, Text, Level = Level.ToString(), AppName, AppVersion, SourceId, DeviceModel, OSName, OSVersion, SourceTypeName, MethodName });
 			return json;
 		}
 

@@ -64,7 +64,12 @@ namespace Calvalin.Logging
 				_storage.Save(_lastErrorKey, errorRecord);
 				try
 				{
-					WebClient.UploadString(_serverUri, errorRecord);
+					// A client of its own: the shared one may still be resending the stored error,
+					// or another thread may be sending its fatal, and a WebClient takes one at a time.
+					using (var client = new WebClient())
+					{
+						client.UploadString(_serverUri, errorRecord);
+					}
 				}
 				catch (WebException)
 				{
