@@ -1,4 +1,4 @@
-// Stand-in for the AppsFlyer analytics SDK that 001_ComAppsflyer binds (not rebuilt here):
+// Stand-in for the AppsFlyer analytics SDK that Com.Appsflyer binds (not rebuilt here):
 // it logs the key and each tracked event with its values to the logcat, and sends nothing.
 using System.Collections.Generic;
 using System.Linq;
