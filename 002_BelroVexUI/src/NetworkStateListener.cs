@@ -45,7 +45,6 @@ namespace BelroVex.UI
             }
             public override void OnReceive(Context context, Intent intent)
             {
-                var extras = intent.Extras;
                 // A broadcast without the flag counts as connected.
                 bool noConnection = intent.GetBooleanExtra(ConnectivityManager.ExtraNoConnectivity, false);
                 bool connected = !noConnection;

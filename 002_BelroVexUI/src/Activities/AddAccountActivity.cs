@@ -56,7 +56,7 @@ namespace BelroVex.UI.Activities
 			// -1 means nothing is chosen yet; HandleSelectClick refuses to continue until a row
 			// sets an index of 0 or more.
 			_selectedIndex = -1;
-			_accountTypeList.SetViewsFocusable<string>(_accountTypesStrings, CreateItemView, (item, i) => _selectedIndex = (int)i, 2131296306);
+			_accountTypeList.SetViewsFocusable<string>(_accountTypesStrings, CreateItemView, (item, i) => _selectedIndex = i, Resource.Id.yes_ok);
 		}
 
 		View CreateItemView(string item, ViewGroup owner)

@@ -347,7 +347,7 @@ namespace BelroVex.UI.Activities
     {
       // Any OK result continues, whatever the request code. A cancel leaves the user on this
       // screen.
-      if ((int)resultCode == (int)Result.Ok)
+      if (resultCode == Result.Ok)
       {
         ContinueToMain();
       }

@@ -23,9 +23,9 @@ namespace BelroVex.UI.Activities
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.New_Ticket);
-            (this as IVerifiable).InitVerifier();
-            (this as IVerifiable).SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketTitle).Text, Resources.GetString(Resource.String.Title));
-            (this as IVerifiable).SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketMessage).Text, Resources.GetString(Resource.String.Message));
+            this.InitVerifier();
+            this.SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketTitle).Text, Resources.GetString(Resource.String.Title));
+            this.SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketMessage).Text, Resources.GetString(Resource.String.Message));
 
             var creatButton = FindViewById(Resource.Id.actionButton);
             creatButton.Click += OnCreateClick;
@@ -88,7 +88,7 @@ namespace BelroVex.UI.Activities
         /// </summary>
         private void OnCreateClick(object sender, EventArgs e)
         {
-            if (((IVerifiable)this).StateIsValid())
+            if (this.StateIsValid())
             {
                 DialogManager.ShowIndeterminateProgress(Strings.CreatingNewTicket);
                 ApiService.CreateTicket(

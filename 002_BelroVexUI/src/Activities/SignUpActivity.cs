@@ -272,9 +272,6 @@ namespace BelroVex.UI.Activities
 
     private void HandleLanguageClick(TextView _fieldForResult)
     {
-      // The local copy keeps a reference to the activity for the preferences call inside the
-      // callback.
-      SignUpActivity _this = this;
       string[] dataArr = LanguageSelector.GetLanguagesDisplayName();
       ListDialog.ShowGeneric<string>(this, dataArr, x =>
       {
@@ -288,7 +285,7 @@ namespace BelroVex.UI.Activities
         LanguageSelector.ChangeLanguage(BaseContext, currentLanguage);
         _editTextAccountType.RequestFocus(FocusSearchDirection.Down);
         Window.SetSoftInputMode(SoftInput.StateAlwaysVisible);
-        _this.SharedPreferencesTransaction("PM_LOCALE", pe =>
+        this.SharedPreferencesTransaction("PM_LOCALE", pe =>
         {
           pe.PutString("locale", currentLanguage.ToString());
         });

@@ -21,7 +21,7 @@ namespace BelroVex.UI.Adapters
         private IList<T> _items;
 
         public ArrayAdapterCustomView(Context context, int resource, System.Collections.Generic.IList<T> items, Action<T, View> updater)
-            : base (context, resource, 0, (System.Collections.Generic.IList<T>)items)
+            : base (context, resource, 0, items)
         {
             _updater = updater;
             _resource = resource;

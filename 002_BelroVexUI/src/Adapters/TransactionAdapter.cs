@@ -15,7 +15,7 @@ namespace BelroVex.UI.Adapters
         private LayoutInflater _inflater;
 
         public TransactionAdapter(Context context, System.Collections.Generic.List<Transaction> items)
-            : base (context, 0, (System.Collections.Generic.IList<Transaction>)items)
+            : base (context, 0, items)
         {
             _inflater = LayoutInflater.From(context);
         }

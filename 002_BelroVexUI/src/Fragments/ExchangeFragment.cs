@@ -139,13 +139,10 @@ namespace BelroVex.UI.Fragments
 
             root.FindViewById(Resource.Id.nextButton).Click += HandleNextClick;
 
-            // i1 is copied so each handler lambda captures its own index rather than the shared
-            // loop variable.
             for (var i = 0; i < 2; ++i)
             {
-                var i1 = i;
-                root.FindViewById(_currencyButtonIds[i1]).Click += CurrenciesClickHandler;
-                root.FindViewById(_accountsButtonsIds[i1]).Click += GetAccountsClickHandler(i1);
+                root.FindViewById(_currencyButtonIds[i]).Click += CurrenciesClickHandler;
+                root.FindViewById(_accountsButtonsIds[i]).Click += GetAccountsClickHandler(i);
             }
             root.FindViewById<EditText>(Resource.Id.exchangeAmount).TextChanged += HandleInputTextChanged;
             // In right-to-left languages the amount fields and section headers are right-aligned
@@ -184,11 +181,10 @@ namespace BelroVex.UI.Fragments
 
             for (var i = 0; i < 2; ++i)
             {
-                var i1 = i;
-                root.FindViewById(_currencyButtonIds[i1]).Click -= CurrenciesClickHandler;
+                root.FindViewById(_currencyButtonIds[i]).Click -= CurrenciesClickHandler;
                 // The account buttons got fresh lambdas from GetAccountsClickHandler, which -=
                 // cannot match, so the handler is cleared instead.
-                root.FindViewById(_accountsButtonsIds[i1]).SetOnClickHandler(null);
+                root.FindViewById(_accountsButtonsIds[i]).SetOnClickHandler(null);
             }
             root.FindViewById<EditText>(Resource.Id.exchangeAmount).TextChanged -= HandleInputTextChanged;
             base.OnDestroyView();
@@ -287,7 +283,7 @@ namespace BelroVex.UI.Fragments
             if (now - _lastRatesUpdatedTime > _minRatesUpdateInterval)
             {
                 _lastRatesUpdatedTime = now;
-                ApiService.GetRates((Activity as AppCompatActivity).CheckResponseCurried<
+                ApiService.GetRates(Activity.CheckResponseCurried<
                     ExchangeRatesData>(null, ReceiveRates));
             }
         }

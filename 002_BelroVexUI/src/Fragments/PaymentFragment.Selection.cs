@@ -97,7 +97,7 @@ namespace BelroVex.UI.Fragments
 
                 DialogManager.ShowIndeterminateProgress();
                 ApiService.AddPayee(payee.Name, payee.Account, payee.Email, payee.PhoneFax,
-                    (Activity as AppCompatActivity).CheckResponseCurried<ApiResponse>(DialogManager, success =>
+                    Activity.CheckResponseCurried<ApiResponse>(DialogManager, success =>
                     {
                         dialog.Dismiss();
                         SelectPayee(payee, fieldSelectResult, fieldValueResult);

@@ -191,7 +191,7 @@ namespace BelroVex.UI.Fragments
         /// </summary>
         private void GetPayeesCallback(PayeeList payeeList, TextView fieldSelectResult, TextView fieldValueResult)
         {
-            (Activity as AppCompatActivity).CheckResponse(
+            Activity.CheckResponse(
                 DialogManager,
                 payeeList,
                 success =>
@@ -444,7 +444,7 @@ namespace BelroVex.UI.Fragments
         private void OnLoadTransactions(TransactionListWrapper transactionListWrapper)
         {
             RemoveFooterView();
-            (Activity as AppCompatActivity).CheckResponse(
+            Activity.CheckResponse(
                 DialogManager,
                 transactionListWrapper,
                 transactionListWrapperSuccess =>

@@ -215,7 +215,7 @@ namespace BelroVex.UI.Fragments
             });
             SetFooterVisibility(true);
 
-            (Activity as AppCompatActivity).CheckResponse(null, ticketList, 
+            Activity.CheckResponse(null, ticketList, 
                 (ticketListSuccess) =>
                 {
                     if (ticketList.Messages != null)

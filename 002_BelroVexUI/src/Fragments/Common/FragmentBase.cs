@@ -32,7 +32,7 @@ namespace BelroVex.UI.Fragments.Common
             // items.
             if (item.ItemId == Resource.Id.actionLogout)
             {
-                (Activity as AppCompatActivity).LogOut(DialogManager, true);
+                Activity.LogOut(DialogManager, true);
                 return true;
             }
 
