@@ -21,7 +21,7 @@ namespace BelroVex.UI
         /// The selector is stored and called on every check, so the current field value is read,
         /// not the value at setup.
         /// </summary>
-        public void SetUpSchecker(BaseValueChecker<string>checker, Func<string> valueSelector ,string errorMessage = null)
+        public void SetUpChecker(BaseValueChecker<string>checker, Func<string> valueSelector ,string errorMessage = null)
         {
             _checkers.Add(new VerifiedContext(checker, valueSelector, errorMessage));
         }

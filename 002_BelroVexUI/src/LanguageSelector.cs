@@ -18,7 +18,7 @@ namespace BelroVex.UI
         /// Any language without a branch below keeps English ("en" / "en-US"). Each branch is a
         /// separate if, so only the matching one changes the pair.
         /// </summary>
-        public static void ChangeLanguage(Context BaseContext, Language language)
+        public static void ChangeLanguage(Context context, Language language)
         {
             string local = "en";
             string culture = "en-US";
@@ -144,7 +144,7 @@ namespace BelroVex.UI
 
             // This changes only the resources of the given context; views that are already shown
             // keep their text until they are recreated.
-            BaseContext.Resources.UpdateConfiguration(configuration, BaseContext.Resources.DisplayMetrics);
+            context.Resources.UpdateConfiguration(configuration, context.Resources.DisplayMetrics);
 
             // Only the calling thread gets the culture, and IsRtl reads the current thread's
             // CurrentCulture, so call this and IsRtl on the same thread.
@@ -201,31 +201,31 @@ namespace BelroVex.UI
         /// This must stay the exact inverse of GetCurrentLanguageDisplayName. The match is exact
         /// and case-sensitive, and any other string gives English.
         /// </summary>
-        public static Language GetCurrentLanguageByDisplayName(string x)
+        public static Language GetCurrentLanguageByDisplayName(string displayName)
         {
             Language result = Language.English;
-            if (x == "Deutsch") result = Language.Deutsch;
-            else if (x == "Ελληνικά") result = Language.Greek;
-            else if (x == "中文") result = Language.Chinese;
-            else if (x == "日本語") result = Language.Japanese;
-            else if (x == "한국어") result = Language.Korean;
-            else if (x == "Español") result = Language.Spanish;
-            else if (x == "Français") result = Language.French;
-            else if (x == "Русский") result = Language.Russian;
-            else if (x == "Українська") result = Language.Ukrainian;
-            else if (x == "Italiano") result = Language.Italian;
-            else if (x == "Português") result = Language.Portuguese;
-            else if (x == "العربية") result = Language.Arabic;
-            else if (x == "فارسی") result = Language.Persian;
-            else if (x == "ไทย") result = Language.Thai;
-            else if (x == "Indonesia") result = Language.Indonesian;
-            else if (x == "Malaysian") result = Language.Malaysian;
-            else if (x == "Türkçe") result = Language.Turkish;
-            else if (x == "Polski") result = Language.Polish;
-            else if (x == "Român") result = Language.Romanian;
-            else if (x == "Hindi") result = Language.Hindi;
-            else if (x == "اردو") result = Language.Urdu;
-            else if (x == "Vietnam") result = Language.Vietnamese;
+            if (displayName == "Deutsch") result = Language.Deutsch;
+            else if (displayName == "Ελληνικά") result = Language.Greek;
+            else if (displayName == "中文") result = Language.Chinese;
+            else if (displayName == "日本語") result = Language.Japanese;
+            else if (displayName == "한국어") result = Language.Korean;
+            else if (displayName == "Español") result = Language.Spanish;
+            else if (displayName == "Français") result = Language.French;
+            else if (displayName == "Русский") result = Language.Russian;
+            else if (displayName == "Українська") result = Language.Ukrainian;
+            else if (displayName == "Italiano") result = Language.Italian;
+            else if (displayName == "Português") result = Language.Portuguese;
+            else if (displayName == "العربية") result = Language.Arabic;
+            else if (displayName == "فارسی") result = Language.Persian;
+            else if (displayName == "ไทย") result = Language.Thai;
+            else if (displayName == "Indonesia") result = Language.Indonesian;
+            else if (displayName == "Malaysian") result = Language.Malaysian;
+            else if (displayName == "Türkçe") result = Language.Turkish;
+            else if (displayName == "Polski") result = Language.Polish;
+            else if (displayName == "Român") result = Language.Romanian;
+            else if (displayName == "Hindi") result = Language.Hindi;
+            else if (displayName == "اردو") result = Language.Urdu;
+            else if (displayName == "Vietnam") result = Language.Vietnamese;
             return result;
         }
 

@@ -172,9 +172,9 @@ namespace BelroVex.UI
 
             // The file name, the key "SharedPreferencesSerializeId" and the Clear in SaveUserInfo
             // and ClearLoginData must all match, or the saved session is not found or not wiped.
-            var loginProcessString = GetSharedPreferences(typeof(LoginProcess).ToString(), FileCreationMode.Private);
+            var loginPreferences = GetSharedPreferences(typeof(LoginProcess).ToString(), FileCreationMode.Private);
             // No saved text gives "", which deserializes to null, so no session is restored.
-            LoginProcess loginProcess = Serializer.DeserializeObject<LoginProcess>(loginProcessString.GetString("SharedPreferencesSerializeId",""));
+            LoginProcess loginProcess = Serializer.DeserializeObject<LoginProcess>(loginPreferences.GetString("SharedPreferencesSerializeId",""));
 
             if (loginProcess != null)
             {

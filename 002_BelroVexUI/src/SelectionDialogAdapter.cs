@@ -13,7 +13,7 @@ namespace BelroVex.UI
     {
         private Context _context;
         private Func<T, View> _viewInflater;
-        private Func<T, View, View> _viewRefiler;
+        private Func<T, View, View> _viewRefiller;
         private Action<T> _clickCallback;
         public readonly IList<T> Items;
 
@@ -22,7 +22,7 @@ namespace BelroVex.UI
         {
             _context = context;
             _viewInflater = viewInflater;
-            _viewRefiler = viewRefiller;
+            _viewRefiller = viewRefiller;
             _clickCallback = clickCallback;
             Items = items;
         }
@@ -36,7 +36,7 @@ namespace BelroVex.UI
             {
                 // The refiller gets the recycled view and returns the view to show, which may be a
                 // different one.
-                v = _viewRefiler(item, convertView);
+                v = _viewRefiller(item, convertView);
             }
             else
             {

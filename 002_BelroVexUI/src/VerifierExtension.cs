@@ -10,7 +10,7 @@ namespace BelroVex.UI
     {
         public static void SetUpChecker(this IVerifiable verifiableObject, Calvalin.BelroVex.ValueCheckers.BaseValueChecker<string> checker, Func<string> valueSelector, string errorMessage = null)
         {
-            verifiableObject.CheckerDictionary.SetUpSchecker(checker, valueSelector, errorMessage);
+            verifiableObject.CheckerDictionary.SetUpChecker(checker, valueSelector, errorMessage);
         }
 
         public static bool StateIsValid(this IVerifiable verifiableObject)

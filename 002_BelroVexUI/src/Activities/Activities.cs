@@ -93,7 +93,7 @@ namespace BelroVex.UI.Activities
 			_footer = LayoutInflater.From (this).Inflate (Resource.Layout.TicketDetailsListItem, null);
 			var str = Intent.GetStringExtra (typeof(TicketMessagesContent).ToString ());
 			// The ticket arrives as serialized JSON in an extra keyed by the content type's full
-			// name. OnListItemLick uses the same pattern for the details screen.
+			// name. OnListItemClick uses the same pattern for the details screen.
 			_content = Serializer.DeserializeObject<TicketMessagesContent> (str);
 			Title = String.Format ("{0}/{1}", _content.TicketId, _content.Subject);
 
@@ -103,7 +103,7 @@ namespace BelroVex.UI.Activities
 				() => FindViewById<EditText>(Resource.Id.MessageText_).Text,
 				Resources.GetString(Resource.String.EmptyMessage));
 
-			_messageListAdapter = new MessageListAdapter (this, new List<TicketMessage> (), OnListItemLick);
+			_messageListAdapter = new MessageListAdapter (this, new List<TicketMessage> (), OnListItemClick);
 			var listView = FindViewById<ListView> (Resource.Id.MessageListView);
 			listView.AddFooterView (_footer);
 			listView.Adapter = _messageListAdapter;
@@ -145,7 +145,7 @@ namespace BelroVex.UI.Activities
 			}
 		}
 
-		void OnListItemLick(TicketMessage message)
+		void OnListItemClick(TicketMessage message)
 		{
 			var intent = new Intent (this, typeof (MessageDetailsActivity));
 
@@ -162,7 +162,7 @@ namespace BelroVex.UI.Activities
 			StartActivity (intent);
 		}
 
-		void GetMessages(bool isServerReques)
+		void GetMessages(bool serverRequest)
 		{
 			_messageListAdapter.Clear ();
 
@@ -171,7 +171,7 @@ namespace BelroVex.UI.Activities
 			listView.RemoveFooterView (_footer);
 			listView.AddFooterView (_footer);
 
-			ApiService.GetTicketMessages (_content.TicketId,OnLoadMessagesCallback, isServerReques);
+			ApiService.GetTicketMessages (_content.TicketId,OnLoadMessagesCallback, serverRequest);
 		}
 
 		void OnLoadMessagesCallback(TicketMessages messages)
@@ -656,9 +656,9 @@ namespace BelroVex.UI.Activities
             // width (from the field's own right edge) starts the scanner instead of normal editing.
             if (e.Action == MotionEventActions.Up)
             {
-                int rigthSide = secretCode.GetCompoundDrawables()[2].Bounds.Width();
+                int rightSide = secretCode.GetCompoundDrawables()[2].Bounds.Width();
 
-                if (e.GetX() >= (secretCode.Width - rigthSide))
+                if (e.GetX() >= (secretCode.Width - rightSide))
                 {
                     scanAsync();
                     return true;

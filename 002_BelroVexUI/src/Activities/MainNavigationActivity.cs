@@ -155,10 +155,10 @@ namespace BelroVex.UI.Activities
 			base.OnSaveInstanceState(outState);
 		}
 
-		public override bool OnCreateOptionsMenu(IMenu p0)
+		public override bool OnCreateOptionsMenu(IMenu menu)
 		{
 			var menuId = _fragmentTypes[_selectedFragmentNumber].MenuId;
-			MenuInflater.Inflate(menuId, p0);
+			MenuInflater.Inflate(menuId, menu);
 			return true;
 		}
 	}

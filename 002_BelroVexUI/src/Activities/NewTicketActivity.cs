@@ -27,8 +27,8 @@ namespace BelroVex.UI.Activities
             this.SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketTitle).Text, Resources.GetString(Resource.String.Title));
             this.SetUpChecker(new EmptyStringChecker(""), () => FindViewById<EditText>(Resource.Id.ticketMessage).Text, Resources.GetString(Resource.String.Message));
 
-            var creatButton = FindViewById(Resource.Id.actionButton);
-            creatButton.Click += OnCreateClick;
+            var createButton = FindViewById(Resource.Id.actionButton);
+            createButton.Click += OnCreateClick;
 
             var departmentButton = FindViewById(Resource.Id.departmentEditText);
             departmentButton.Click += OnDepartmentClick;

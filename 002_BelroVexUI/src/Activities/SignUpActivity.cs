@@ -242,12 +242,12 @@ namespace BelroVex.UI.Activities
       );
     }
 
-    private void HandleCountryClick(TextView _fieldForResult)
+    private void HandleCountryClick(TextView fieldForResult)
     {
       // Choosing a country stores it and moves focus to the postal field.
       ListDialog.ShowCountries(this, DialogManager, country =>
       {
-        _fieldForResult.Text = country.Name;
+        fieldForResult.Text = country.Name;
         _selectedCountry = country;
         //next field
         _editTextZipPostal.RequestFocus(FocusSearchDirection.Down);
@@ -255,7 +255,7 @@ namespace BelroVex.UI.Activities
       });
     }
 
-    private void HandleAccountTypeClick(TextView _fieldForResult)
+    private void HandleAccountTypeClick(TextView fieldForResult)
     {
       string[] dataArr = AccountTypeSelector.GetListDisplayName(currentLanguage);
       ListDialog.ShowGeneric<string>(this, dataArr, x =>
@@ -270,7 +270,7 @@ namespace BelroVex.UI.Activities
       });
     }
 
-    private void HandleLanguageClick(TextView _fieldForResult)
+    private void HandleLanguageClick(TextView fieldForResult)
     {
       string[] dataArr = LanguageSelector.GetLanguagesDisplayName();
       ListDialog.ShowGeneric<string>(this, dataArr, x =>

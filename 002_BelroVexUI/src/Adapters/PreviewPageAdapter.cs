@@ -44,7 +44,7 @@ namespace BelroVex.UI.Adapters
             return view.Equals(obj);
         }
 
-        public override void FinishUpdate(View arg0) { }
-        public override void StartUpdate(View arg0) { }
+        public override void FinishUpdate(View container) { }
+        public override void StartUpdate(View container) { }
     }
 }

@@ -55,7 +55,7 @@ namespace BelroVex.UI.Common
         /// The cipher is built on first use because it needs a Context. Load and store share the
         /// same instance.
         /// </summary>
-        private void EncryptAndStoreValue(string storeKey, string storeValue, string value, Context context)
+        private void EncryptAndStoreValue(string blockName, string key, string value, Context context)
         {
             if (_passwordCipher == null)
             {
@@ -64,17 +64,17 @@ namespace BelroVex.UI.Common
 
             var encryptedValue = _passwordCipher.Encrypt(value);
 
-            context.SharedPreferencesTransaction(storeKey, pe => pe.PutString(storeValue, encryptedValue));
+            context.SharedPreferencesTransaction(blockName, pe => pe.PutString(key, encryptedValue));
         }
 
         /// <summary>
         /// Returns null when nothing is stored or after a reset, and in that case never builds the
         /// cipher.
         /// </summary>
-        private string LoadValue(string storeKey, string storeValue, Context context)
+        private string LoadValue(string blockName, string key, Context context)
         {
-            var pref = context.GetSharedPreferences(storeKey, FileCreationMode.Private);
-            var encodedValue = pref.GetString(storeValue, null);
+            var pref = context.GetSharedPreferences(blockName, FileCreationMode.Private);
+            var encodedValue = pref.GetString(key, null);
             if (encodedValue == null)
             {
                 return null;

@@ -33,7 +33,7 @@ namespace BelroVex.UI.Dialogs
         private static volatile bool _loading = false;
         private static volatile bool _showing = false;
 
-        public static void ShowCountries(AppCompatActivity activity, DialogManager _dialogManager, Action<Country> clickHandler)
+        public static void ShowCountries(AppCompatActivity activity, DialogManager dialogManager, Action<Country> clickHandler)
         {
             lock (_lock)
             {
@@ -44,8 +44,8 @@ namespace BelroVex.UI.Dialogs
                     _loading = true;
                     var apiService = Container.Resolve<ApiService>();
 
-                    _dialogManager.ShowIndeterminateProgress(BelroVex.Common.Resources.Strings.GettingCountries);
-                    apiService.GetContries(activity.CheckResponseCurried<CountryList>(_dialogManager, response =>
+                    dialogManager.ShowIndeterminateProgress(BelroVex.Common.Resources.Strings.GettingCountries);
+                    apiService.GetContries(activity.CheckResponseCurried<CountryList>(dialogManager, response =>
                     {
                         ShowGeneric(activity, response.CountriesList, clickHandler);
                     },

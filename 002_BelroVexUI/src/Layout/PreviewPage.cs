@@ -16,14 +16,14 @@ namespace BelroVex.UI.Layout
         /// </summary>
         public static View CreateView(Context context, PreviewPageContent content)
         {
-            var LayoutView = LayoutInflater.From(context).Inflate(Resource.Layout.previewPage, null);
+            var layoutView = LayoutInflater.From(context).Inflate(Resource.Layout.previewPage, null);
 
-            var viewImage = LayoutView.FindViewById<ImageView>(Resource.Id.viewImage);
-            var viewText = LayoutView.FindViewById<TextView>(Resource.Id.viewText);
+            var viewImage = layoutView.FindViewById<ImageView>(Resource.Id.viewImage);
+            var viewText = layoutView.FindViewById<TextView>(Resource.Id.viewText);
             viewImage.SetImageBitmap(content.Bitmap);
             viewText.SetText(content.Text, TextView.BufferType.Spannable);
 
-            return LayoutView;
+            return layoutView;
         }
 
         /// <summary>
