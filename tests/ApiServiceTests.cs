@@ -90,17 +90,17 @@ namespace BelroVex.Tests
         }
 
         /// <summary>
-        /// UpdateAccounts with autoupdate on, until UserAcccountsUpdated; autoupdate is off again after.
+        /// UpdateAccounts with autoupdate on, until UserAccountsUpdated; autoupdate is off again after.
         /// </summary>
         internal static void Refresh(ApiService api)
         {
             var done = new ManualResetEventSlim();
             Action updated = done.Set;
-            api.UserAcccountsUpdated += updated;
+            api.UserAccountsUpdated += updated;
             api.SetAccountsAutoupdate(true);
             api.UpdateAccounts();
             Assert.True(done.Wait(TimeSpan.FromSeconds(15)), "no update");
-            api.UserAcccountsUpdated -= updated;
+            api.UserAccountsUpdated -= updated;
             api.SetAccountsAutoupdate(false);
         }
 
@@ -127,7 +127,7 @@ namespace BelroVex.Tests
         {
             var api = SignUp();
             var failed = 0;
-            api.UserAcccountsUpdateFailed += () => failed++;
+            api.UserAccountsUpdateFailed += () => failed++;
             api.SetAccountsAutoupdate(false);
             api.UpdateAccounts();
             Assert.Equal(1, failed);
@@ -227,10 +227,10 @@ namespace BelroVex.Tests
             Assert.Equal(Enumerable.Range(1, 11).Reverse().Select(i => (long)i), api.GetAllTransactions().Select(t => t.Id));
             Assert.Equal(0, api.AddTransactions);
 
-            // A page that fails raises UserAcccountsUpdateFailed instead of reaching the callback.
+            // A page that fails raises UserAccountsUpdateFailed instead of reaching the callback.
             Ok(Wait<ApiResponse>(api.Logout));
             var failed = new ManualResetEventSlim();
-            api.UserAcccountsUpdateFailed += failed.Set;
+            api.UserAccountsUpdateFailed += failed.Set;
             api.GetTransactions(1, 5, _ => Assert.Fail("a failed page reaches the callback"));
             Assert.True(failed.Wait(TimeSpan.FromSeconds(15)));
         }

@@ -140,7 +140,7 @@ namespace BelroVex.Tests
 		}
 
 		/// <summary>
-		/// GetContries hands no list at all when the download fails; a list it got is kept.
+		/// GetCountries hands no list at all when the download fails; a list it got is kept.
 		/// </summary>
 		[Fact]
 		public void BankWireCountries_WithTheServerUnreachable_ShowNoConnection_AndComeOnTheNextPick_ThenFromTheCache()

@@ -48,8 +48,8 @@ namespace Calvalin.BelroVex.Common
 		public event Action UserDataCleared = delegate { };
 		public event Action UserDataUpdated = delegate { };
 		public event Action UpdatingStarted = delegate { };
-		public event Action UserAcccountsUpdated = delegate { };
-		public event Action UserAcccountsUpdateFailed = delegate { };
+		public event Action UserAccountsUpdated = delegate { };
+		public event Action UserAccountsUpdateFailed = delegate { };
 
 		public LoginProcess LoginProcess { get; private set; }
 		public User User { get { return (LoginProcess != null) ? LoginProcess.User : null; } }
@@ -304,7 +304,7 @@ namespace Calvalin.BelroVex.Common
 			return null;
 		}
 
-		public void GetContries(Action<CountryList> callback)
+		public void GetCountries(Action<CountryList> callback)
 		{
 			// The callback runs synchronously on the caller's thread, after the blocking download
 			// when the list is not cached yet; a failed download caches nothing.
@@ -378,7 +378,7 @@ namespace Calvalin.BelroVex.Common
 																			      }
 
 																		      //не удалось получить список транзакций, сообщаем об ошибке обновления
-																		      UserAcccountsUpdateFailed();
+																		      UserAccountsUpdateFailed();
 																	      });
 		}
 
@@ -408,10 +408,10 @@ namespace Calvalin.BelroVex.Common
 		{
 			Log.Debug("Timer enabled {0}", _updateTimer.Enabled);
       // With autoupdate switched off, a manual refresh is refused too. The caller gets
-      // UserAcccountsUpdateFailed, not an update.
+      // UserAccountsUpdateFailed, not an update.
       if (LoginProcess == null || User == null || !_updateTimer.Enabled)
       {
-        UserAcccountsUpdateFailed();
+        UserAccountsUpdateFailed();
 	      return;
       }
 			// The timer is paused so a tick cannot start a second refresh while this one is being
@@ -422,8 +422,8 @@ namespace Calvalin.BelroVex.Common
         var locker = new object();
         var passed = false;
         // Both the accounts request and the transactions request call this once on success. The
-        // first call only sets passed. The second raises UserAcccountsUpdated and restores the
-        // timer. If either request fails, the second call never happens and UserAcccountsUpdated
+        // first call only sets passed. The second raises UserAccountsUpdated and restores the
+        // timer. If either request fails, the second call never happens and UserAccountsUpdated
         // is not raised for this round.
         Action completeAction = () =>
                                         {
@@ -431,7 +431,7 @@ namespace Calvalin.BelroVex.Common
                                           {
                                             if (passed)
                                             {
-	                                            UserAcccountsUpdated();
+	                                            UserAccountsUpdated();
 	                                            _updateTimer.Enabled = _timerEnabled;
 	                                            return;
                                             }
@@ -450,7 +450,7 @@ namespace Calvalin.BelroVex.Common
 			        return;
 		        }
 
-		        UserAcccountsUpdateFailed();
+		        UserAccountsUpdateFailed();
 	        });
 
 	        GetTransactions(1, 10, true, delegate(TransactionListWrapper transactionResponse)

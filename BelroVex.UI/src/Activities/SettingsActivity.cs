@@ -59,7 +59,7 @@ namespace BelroVex.UI.Activities
 
             // The profile holds only the country code; its name comes from the country list.
             DialogManager.ShowIndeterminateProgress(Strings.GettingCountries);
-            ApiService.GetContries(this.CheckResponseCurried<CountryList>(DialogManager, countries =>
+            ApiService.GetCountries(this.CheckResponseCurried<CountryList>(DialogManager, countries =>
             {
                 var country = countries.CountriesList.FirstOrDefault(c => c.CountryCode == user.Country);
                 if (country != null && _selectedCountry == null)

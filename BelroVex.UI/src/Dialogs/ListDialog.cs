@@ -45,7 +45,7 @@ namespace BelroVex.UI.Dialogs
                     var apiService = Container.Resolve<ApiService>();
 
                     dialogManager.ShowIndeterminateProgress(BelroVex.Common.Resources.Strings.GettingCountries);
-                    apiService.GetContries(activity.CheckResponseCurried<CountryList>(dialogManager, response =>
+                    apiService.GetCountries(activity.CheckResponseCurried<CountryList>(dialogManager, response =>
                     {
                         ShowGeneric(activity, response.CountriesList, clickHandler);
                     },

@@ -294,11 +294,11 @@ namespace BelroVex.UI.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            ApiService.UserAcccountsUpdated -= OnUpdateUserAccounts;
-            ApiService.UserAcccountsUpdated += OnUpdateUserAccounts;
+            ApiService.UserAccountsUpdated -= OnUpdateUserAccounts;
+            ApiService.UserAccountsUpdated += OnUpdateUserAccounts;
 
-            ApiService.UserAcccountsUpdateFailed -= OnFailUpdateUserAccounts;
-            ApiService.UserAcccountsUpdateFailed += OnFailUpdateUserAccounts;
+            ApiService.UserAccountsUpdateFailed -= OnFailUpdateUserAccounts;
+            ApiService.UserAccountsUpdateFailed += OnFailUpdateUserAccounts;
         }
 
         /// <summary>
@@ -340,8 +340,8 @@ namespace BelroVex.UI.Fragments
         public override void OnStop()
         {
             base.OnStop();
-            ApiService.UserAcccountsUpdated -= OnUpdateUserAccounts;
-            ApiService.UserAcccountsUpdateFailed -= OnFailUpdateUserAccounts;
+            ApiService.UserAccountsUpdated -= OnUpdateUserAccounts;
+            ApiService.UserAccountsUpdateFailed -= OnFailUpdateUserAccounts;
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

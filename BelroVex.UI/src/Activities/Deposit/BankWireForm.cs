@@ -68,7 +68,7 @@ namespace BelroVex.UI.Activities
             if (_countries == null)
             {
                 DialogManager.ShowIndeterminateProgress(Strings.GettingCountries);
-                ApiService.GetContries(this.CheckResponseCurried<CountryList>(DialogManager, list =>
+                ApiService.GetCountries(this.CheckResponseCurried<CountryList>(DialogManager, list =>
                 {
                     _countries = list.CountriesList;
                     PickCountry(field, picked);

@@ -15,7 +15,7 @@ namespace BelroVex.UI.Helpers.Extensions
         /// Runs on the UI thread, since replies arrive on a worker thread. The manager's dialog (if
         /// a manager is given) is dismissed first. On Ok only success runs; otherwise the error is
         /// shown, fail runs, and a SessionExpired answer then ends the session. No response at all
-        /// (GetContries when the download fails) counts as no connection.
+        /// (GetCountries when the download fails) counts as no connection.
         /// </summary>
         public static void CheckResponse<T>(this Activity activity, DialogManager dialogManager, T response, Action<T> success, Action<T> fail = null)
             where T : ApiResponse

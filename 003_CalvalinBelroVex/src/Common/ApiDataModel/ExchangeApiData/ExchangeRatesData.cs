@@ -25,9 +25,9 @@ namespace Calvalin.BelroVex.Common.ApiDataModel.ExchangeApiData
                 // throw.
                 Rates = value.Select(x => new
                 {
-                    Diretion = ParseDirection(x.Key),
+                    Direction = ParseDirection(x.Key),
                     Rate = x.Value,
-                }).Where(x => x.Diretion != null).ToDictionary(x => x.Diretion.Value, x => x.Rate);
+                }).Where(x => x.Direction != null).ToDictionary(x => x.Direction.Value, x => x.Rate);
             }
         }
        
