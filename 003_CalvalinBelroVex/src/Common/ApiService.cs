@@ -254,7 +254,7 @@ namespace Calvalin.BelroVex.Common
 		{
 			var uriString = Requests.ServerUrl.BaseUrl + Requests.ServerUrl.Common + "get_countries.asp?lang_id=";
 			// The culture name uses underscores here, e.g. "en-US" becomes "en_US".
-			var getData = uriString + @Thread.CurrentThread.CurrentCulture.Name.Replace('-', '_');
+			var getData = uriString + Thread.CurrentThread.CurrentCulture.Name.Replace('-', '_');
 			var webRequest = WebRequest.Create(getData);
 			// 10000 ms, i.e. 10 seconds. The request is synchronous and blocks the calling thread
 			// for up to that long.
@@ -687,7 +687,7 @@ namespace Calvalin.BelroVex.Common
 																    
 						                                           var res = new TicketList
 						                                                     {
-							                                                     StatusCode = 0,
+							                                                     Status = ResponseStatus.Ok,
 							                                                     Messages = _cachedTickets
 						                                                     };
 																   
@@ -703,7 +703,7 @@ namespace Calvalin.BelroVex.Common
 				{
 					var res = new TicketList
 							{
-								StatusCode = 0,
+								Status = ResponseStatus.Ok,
 								Messages = _cachedTickets
 							};
 					callback(res, _ticketDownloadingFinished);
@@ -726,7 +726,7 @@ namespace Calvalin.BelroVex.Common
 																   _cachedTickets = tempList.Distinct(new TicketComparer()).ToList();
 						                                           var res = new TicketList
 						                                                     {
-							                                                     StatusCode = 0,
+							                                                     Status = ResponseStatus.Ok,
 							                                                     Messages = _cachedTickets
 						                                                     };
 						                                           callback(res, _ticketDownloadingFinished);
@@ -998,7 +998,7 @@ namespace Calvalin.BelroVex.Common
 				// Waits 2 to 9 whole seconds, since Next excludes its upper bound. The callback
 				// then runs on a thread-pool thread.
 				Thread.Sleep(1000 * new Random(Environment.TickCount).Next(2, 10));
-				callback(new ApiResponse { StatusCode = 0 });
+				callback(new ApiResponse { Status = ResponseStatus.Ok });
 			});
 		}
 
