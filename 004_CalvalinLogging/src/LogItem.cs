@@ -59,8 +59,7 @@ namespace Calvalin.Logging
 		{
 			// The serializer quotes the names and escapes the values, such as the quotes and line
 			// breaks of a stack trace.
-			string json = JsonSerializer.Serialize(new { Tag, Text, Level = Level.ToString(), AppName, AppVersion, SourceId, DeviceModel, OSName, OSVersion, SourceTypeName, MethodName });
-			return json;
+			return JsonSerializer.Serialize(new { Tag, Text, Level = Level.ToString(), AppName, AppVersion, SourceId, DeviceModel, OSName, OSVersion, SourceTypeName, MethodName });
 		}
 
 		public override string ToString()
@@ -69,8 +68,7 @@ namespace Calvalin.Logging
 			// set before calling.
 			var paramInfo = MethodInfo.GetParameters().Select(p => p.Name);
 			var parameters = string.Join(", ", paramInfo.ToArray());
-			string log = string.Format("#{0} [{1}: {2}] {3}({4}) {5}", ThreadId, Tag, SourceType.Name, MethodInfo.Name, parameters, Text);
-			return (log);
+			return string.Format("#{0} [{1}: {2}] {3}({4}) {5}", ThreadId, Tag, SourceType.Name, MethodInfo.Name, parameters, Text);
 		}
 		#endregion
 	}

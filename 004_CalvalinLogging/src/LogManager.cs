@@ -16,8 +16,7 @@ namespace Calvalin.Logging
 		#region Internal Methods
 		internal static ILog Create(int traceOffset)
 		{
-			var logger = new Logger(SettingsPrototype.Clone() as LogSettings, traceOffset);
-			return logger;
+			return new Logger(SettingsPrototype.Clone() as LogSettings, traceOffset);
 		}
 		#endregion
 

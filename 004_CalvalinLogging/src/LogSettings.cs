@@ -51,7 +51,7 @@ namespace Calvalin.Logging
 		#region Public Methods
 		public object Clone()
 		{
-			var settings = new LogSettings(false)
+			return new LogSettings(false)
 			{
 				LogLevel = LogLevel,
 				AppName = AppName,
@@ -63,7 +63,6 @@ namespace Calvalin.Logging
 				LogOutput = LogOutput,
 				TypeConstrains = TypeConstrains
 			};
-			return settings;
 		}
 		#endregion
 

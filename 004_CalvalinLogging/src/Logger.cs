@@ -96,8 +96,7 @@ namespace Calvalin.Logging
 				}
 			}
 			counter = counter + _traceOffset >= stackTrace.FrameCount? counter : counter + _traceOffset;
-			MethodBase methodInfo = stackTrace.GetFrame(counter).GetMethod();
-			return methodInfo;
+			return stackTrace.GetFrame(counter).GetMethod();
 		}
 		#endregion
 	}
