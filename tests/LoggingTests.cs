@@ -37,10 +37,10 @@ namespace BelroVex.Tests
 			}
 		}
 
-		private static Collected LogEach(LogLevel level, params Type[] typeConstrains)
+		private static Collected LogEach(LogLevel level, params Type[] typeConstraints)
 		{
 			var output = new Collected();
-			var log = new Logger(new LogSettings { LogLevel = level, LogOutput = output, TypeConstrains = typeConstrains.Length == 0 ? null : typeConstrains });
+			var log = new Logger(new LogSettings { LogLevel = level, LogOutput = output, TypeConstraints = typeConstraints.Length == 0 ? null : typeConstraints });
 			log.Trace();
 			log.Debug("debug {0}", 1);
 			log.Error("error");

@@ -23,7 +23,7 @@ namespace Calvalin.Logging
 		#region Public Methods
 		public static ILog Create()
 		{
-			// Each logger gets its own shallow copy, but the LogOutput and TypeConstrains
+			// Each logger gets its own shallow copy, but the LogOutput and TypeConstraints
 			// references remain shared.
 			return new Logger(SettingsPrototype.Clone() as LogSettings);
 		}

@@ -33,7 +33,7 @@ namespace Calvalin.Logging
 
 		public ILogOutput LogOutput { get; set; }
 		
-		public IEnumerable<Type> TypeConstrains { get; set; }
+		public IEnumerable<Type> TypeConstraints { get; set; }
 		#endregion
 
 		#region Constructors
@@ -61,7 +61,7 @@ namespace Calvalin.Logging
 				DeviceId = DeviceId,
 				DeviceModel = DeviceModel,
 				LogOutput = LogOutput,
-				TypeConstrains = TypeConstrains
+				TypeConstraints = TypeConstraints
 			};
 		}
 		#endregion

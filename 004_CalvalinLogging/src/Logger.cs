@@ -65,8 +65,8 @@ namespace Calvalin.Logging
 			var sourceType = methodInfo.DeclaringType;
 
 			if (logLevel != LogLevel.Fatal
-				&& _settings.TypeConstrains != null
-				&& !_settings.TypeConstrains.Contains(sourceType))
+				&& _settings.TypeConstraints != null
+				&& !_settings.TypeConstraints.Contains(sourceType))
 				return;
 
 			text = opt.Length == 0 ? text : string.Format(text, opt);
