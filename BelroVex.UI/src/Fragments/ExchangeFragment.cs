@@ -6,7 +6,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Android.App;
-using Android.Support.V7.App;
 
 using Calvalin.Logging;
 using Calvalin.BelroVex.Common;

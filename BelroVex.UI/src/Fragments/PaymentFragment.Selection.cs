@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
-using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using BelroVex.UI.Dialogs;

@@ -7,7 +7,6 @@ using Android.Widget;
 using BelroVex.UI.Activities;
 using Calvalin.BelroVex.Common;
 using Calvalin.BelroVex.Common.ApiDataModel.UserApiData;
-using Android.Support.V7.App;
 using Calvalin.Logging;
 using IMenuItem = Android.Views.IMenuItem;
 using BelroVex.UI.Helpers.Extensions;

@@ -1,6 +1,5 @@
 using Android.OS;
 using Android.Support.V4.App;
-using Android.Support.V7.App;
 using Android.Views;
 using BelroVex.UI.Dialogs;
 using BelroVex.UI.Helpers.Extensions;
